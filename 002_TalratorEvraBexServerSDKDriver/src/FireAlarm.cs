@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 
-using Talrator.EvraBex.Server.SDKDriver.Types;
 
 namespace Talrator.EvraBex.Server.SDKDriver
 {

@@ -77,10 +77,10 @@ namespace Talrator.EvraBex.Server.SDKDriver
             if (EventNotifier != null)
             {
                 _logger.LogDiagnostic("Event: {0}", e.ToString());
-                // Only alarm notifications are forwarded, and every other data type is ignored.
+                // Only panel messages (Event) are forwarded, and connection status events are ignored.
                 switch (e.DataType)
                 {
-                    case APIFacade.APIEvent.EventDataType.AlarmNotification:
+                    case PelcoDataType.Event:
                         EventNotifier(sender, e);
                         break;
                 }

@@ -163,8 +163,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
         private Socket _tcpSocket = null;
         private TcpListenerEx _tcpListener = null;
         private string _ipAddress;
-        public event System.EventHandler<DranetiaDataEvent> DataEventNotifier;
-        public event System.EventHandler<DranetiaConnectionEvent> ConnectionEventNotifier;
+        public event System.EventHandler<PelcoDataEvent> DataEventNotifier;
+        public event System.EventHandler<PelcoConnectionEvent> ConnectionEventNotifier;
         private int _reconnectInterval = 30;
 
         public bool Initialised { get { return _initialised; } }
@@ -441,7 +441,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
             if (dataPacket.MessageType == JCIP2000SerialMessage.MESSAGETYPE.Event &&
                 DataEventNotifier != null)
             {
-                DranetiaDataEvent pe = new DranetiaDataEvent();
+                PelcoDataEvent pe = new PelcoDataEvent();
                 pe.DeviceAddress = string.Format("{0}:{1}", _ipAddress, _port);
                 pe.XML = dataPacket.GetDataString();
                 DataEventNotifier(this, pe);

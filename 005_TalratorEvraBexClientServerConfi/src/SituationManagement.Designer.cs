@@ -1,7 +1,7 @@
 using System.Drawing;
 using System;
 using System.Collections.Generic;
-using Talrator.EvraBex.Common.Utilities.ServerSettings;
+using static Talrator.EvraBex.Common.Utilities.ServerSettings;
 namespace Talrator.EvraBex.Client.ServerConfiguration {
     partial class situationManagement {
 		/// <summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Talrator.EvraBex.Common.Utilities.ServerSettings;
+using static Talrator.EvraBex.Common.Utilities.ServerSettings;
 using System.Windows.Forms;
 using System.Drawing;
 

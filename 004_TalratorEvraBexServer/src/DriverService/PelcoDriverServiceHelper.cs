@@ -133,7 +133,7 @@ namespace Talrator.EvraBex.Server.DriverService
                                     // GUID makes the Guid constructor throw.
                                     Guid alarmGuid = new Guid(IdSplit[1].Replace("S_", ""));       //Remove S_; Security
                                     this._logger.LogDiagnostic("PelcoDriverServiceHelper Ack Alarm in JCI P2000: {0}", alarmGuid.ToString());
-                                    conn.AlarmUpdate(alarmGuid, Talrator.EvraBex.Server.SDKDriver.JCIP2000Commands.Alarm.AlarmStates.ACKNOWLEDGED, "by Pelco VideoXpert Integration driver");
+                                    conn.AlarmUpdate(alarmGuid, Talrator.EvraBex.Server.SDKDriver.JCIP2000Commands.Alarm.AlarmStates.Ack, "by Pelco VideoXpert Integration driver");
                                 }
                             }
                         }
@@ -147,7 +147,7 @@ namespace Talrator.EvraBex.Server.DriverService
 
                 switch (pelcoError)
                 {
-                    case Results.Value.success:
+                    case Results.Value.Success:
                     // The connection is treated as successful here too, as the trailing comment
                     // says.
                     case Results.Value.cannotRemoveAccessControlDevice:      // If we are already connected, we get this even if connected with SSL.                 
@@ -283,11 +283,11 @@ namespace Talrator.EvraBex.Server.DriverService
         /// </summary>
         private void _panelManager_EventNotifier(object sender, APIFacade.APIEvent e)
         {
-            // OriginalMessage may be null when logging, but every SDK_ALARM branch below
+            // OriginalMessage may be null when logging, but every Event branch below
             // dereferences it.
             string message = string.Format("Recieved Event: Description: {0}, Details:\n{1}", e.Description, e.OriginalMessage == null ? "<none>" : e.OriginalMessage.ToString());
             this._logger.LogDiagnostic(message);
-            if (e.DataType == PelcoDataType.SDK_ALARM)
+            if (e.DataType == PelcoDataType.Event)
             {
                 // Filled only by the input-point and terminal-based branches, and used once at the
                 // end.
@@ -316,7 +316,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     // A non-empty operator name on an alarm that is not cancelled means a panel
                     // operator handled it, so the matching video alarms are acknowledged. The
                     // secure one is done first.
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -341,7 +341,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -354,16 +354,16 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    // Sends when there is no video alarm yet and the panel state is CANCELLED, or
-                    // when the condition is NORMAL, a standard alarm exists and no secure alarm
+                    // Sends when there is no video alarm yet and the panel state is Pending, or
+                    // when the condition is Secure, a standard alarm exists and no secure alarm
                     // exists yet.
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
 
                             Situation = SecureAlarmSituation;
@@ -389,8 +389,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         // above. If the panel alarm is already acknowledged or completed, the new
                         // secure alarm is acknowledged at once.
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -424,7 +424,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -449,7 +449,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -462,13 +462,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -488,8 +488,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -522,7 +522,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -547,7 +547,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -560,13 +560,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -586,8 +586,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -621,7 +621,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -646,7 +646,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -659,13 +659,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -685,8 +685,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -719,7 +719,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -744,7 +744,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -757,13 +757,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                    (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                    (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -834,7 +834,7 @@ namespace Talrator.EvraBex.Server.DriverService
 
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
-                        if (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED))
+                        if (Alarm.conditionState == AlarmMessage.ConditionState.Secure && (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete))
                         {
                             // Auto Disable Secure Alarm
                             eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
@@ -866,7 +866,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -891,7 +891,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -904,13 +904,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -930,8 +930,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -965,7 +965,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -990,7 +990,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1003,13 +1003,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1029,8 +1029,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1063,7 +1063,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1088,7 +1088,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1101,13 +1101,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1127,8 +1127,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1161,7 +1161,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1186,7 +1186,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1199,13 +1199,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1225,8 +1225,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1259,7 +1259,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1284,7 +1284,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1297,13 +1297,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1323,8 +1323,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1356,7 +1356,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1381,7 +1381,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1394,13 +1394,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1420,8 +1420,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1454,7 +1454,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1479,7 +1479,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1492,13 +1492,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1517,8 +1517,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL &&
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure &&
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
@@ -1552,7 +1552,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
 
-                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    if (eventSecure != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventSecure.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1577,7 +1577,7 @@ namespace Talrator.EvraBex.Server.DriverService
                             }
                         }
                     }
-                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.CANCELLED && Alarm.operatorName != null && Alarm.operatorName != "")
+                    else if (eventStand != null && Alarm.alarmState != AlarmMessage.AlarmState.Pending && Alarm.operatorName != null && Alarm.operatorName != "")
                     {
                         if (eventStand.AckState == Event.AckStates.Unacknowledged)
                         {
@@ -1590,13 +1590,13 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                     }
 
-                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.CANCELLED) ||
-                        (Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventStand != null && eventSecure == null)) // Send Alarm
+                    if ((eventStand == null && Alarm.alarmState == AlarmMessage.AlarmState.Pending) ||
+                        (Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventStand != null && eventSecure == null)) // Send Alarm
                     {
                         string GeneratorDeviceID = e.EventSourceName + "#" + Alarm.alarmGuid;
 
                         // Moving Secure Alarm to make sure it happens before the alarm
-                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && eventSecure == null)
+                        if (isSecureAlarmEnabled && Alarm.conditionState == AlarmMessage.ConditionState.Secure && eventSecure == null)
                         {
                             Situation = SecureAlarmSituation;
                             GeneratorDeviceID = e.EventSourceName + "#S_" + Alarm.alarmGuid;
@@ -1616,8 +1616,8 @@ namespace Talrator.EvraBex.Server.DriverService
                         SendAlarm(GeneratorDeviceID, Situation, "JCI-P2000 External Device", Alarm.conditionTimestampLocal, propertyList);
 
                         if (
-                            Alarm.conditionState == AlarmMessage.ConditionState.NORMAL && 
-                            (Alarm.alarmState == AlarmMessage.AlarmState.ACKNOWLEDGED || Alarm.alarmState == AlarmMessage.AlarmState.COMPLETED)
+                            Alarm.conditionState == AlarmMessage.ConditionState.Secure && 
+                            (Alarm.alarmState == AlarmMessage.AlarmState.Acknowledge || Alarm.alarmState == AlarmMessage.AlarmState.Complete)
                             )
                         {
                             // Auto Disable Secure Alarm
