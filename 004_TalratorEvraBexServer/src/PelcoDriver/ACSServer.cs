@@ -1,7 +1,7 @@
 using Talrator.EvraBex.Common.Utilities;
 using Talrator.EvraBex.Server.DriverService;
 using Talrator.EvraBex.Server.SDKDriver;
-using Talrator.EvraBex.Server.SDKDriver.JCIP2000Commands;
+using static Talrator.EvraBex.Server.SDKDriver.JCIP2000Commands;
 using Pelco.AccessControlIPC.ACSTypes;
 using Pelco.AccessControlIPC.Interfaces;
 using System;
@@ -46,7 +46,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
             // copied once here and reused on every call.
             Image img;
             //On Light
-            img = Image.FromFile(@"Resources\alarmON.jpg");
+            img = Image.FromFile(@"Resources/alarmON.jpg");
             using (MemoryStream ms = new MemoryStream())
             {
                 img.Save(ms, img.RawFormat);
@@ -56,7 +56,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
             }
 
             //Off Light
-            img = Image.FromFile(@"Resources\alarmOFF.jpg");
+            img = Image.FromFile(@"Resources/alarmOFF.jpg");
             using (MemoryStream ms = new MemoryStream())
             {
                 img.Save(ms, img.RawFormat);
@@ -80,7 +80,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                     // An alarm Id is "connectionString#guid", and the guid may carry an "S_"
                     // prefix. The prefix is removed before the Guid is parsed, and a guid that is
                     // badly formed throws here.
-                    return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.Acknowledge, "by Pelco VideoXpert Integration driver via ACV");
+                    return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.Ack, "by Pelco VideoXpert Integration driver via ACV");
                 }
             }
 
@@ -152,27 +152,21 @@ namespace Talrator.EvraBex.Server.PelcoDriver
         }
 
         /// <summary>
-        /// More than one panel code maps to the same state: held open and jam both show as JAMMED,
-        /// and lockdown shows as UNLOCKED. Any code not listed here shows as FAULT.
+        /// More than one panel code maps to the same state: Unlocked and Lockout both show as
+        /// UNLOCKED, and Locked shows as LOCKED. Any code not listed here shows as FAULT.
         /// </summary>
         private ACSAccessPointStatus ACSStatusFromACS(Door.DoorStatus.DoorStatusCodes status)
         {
             switch (status)
             {
-                case Door.DoorStatus.DoorStatusCodes.Closed:
+                case Door.DoorStatus.DoorStatusCodes.Locked:
                     return ACSAccessPointStatus.LOCKED;
-                case Door.DoorStatus.DoorStatusCodes.DoorStatusJamSecured:
-                    return ACSAccessPointStatus.JAMMED;
                 case Door.DoorStatus.DoorStatusCodes.Unknown:
                     return ACSAccessPointStatus.FAULT;
-                case Door.DoorStatus.DoorStatusCodes.Open:
+                case Door.DoorStatus.DoorStatusCodes.Unlocked:
                     return ACSAccessPointStatus.UNLOCKED;
-                case Door.DoorStatus.DoorStatusCodes.DoorStatusHeldOpen:
-                    return ACSAccessPointStatus.JAMMED;
-                case Door.DoorStatus.DoorStatusCodes.DoorStatusLockDown:
+                case Door.DoorStatus.DoorStatusCodes.Lockout:
                     return ACSAccessPointStatus.UNLOCKED;
-                case Door.DoorStatus.DoorStatusCodes.DoorStatusSecured:
-                    return ACSAccessPointStatus.LOCKED;
                 default:
                     return ACSAccessPointStatus.FAULT;
             }
@@ -282,16 +276,16 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                             //State Mapping
                             switch (alarm.AlarmState)
                             {
-                                // Only AlarmAcknowledge maps to No. Every other alarm state,
-                                // including AutoAcknowledge, shows as Yes, which is an active
+                                // Only Ack maps to No. Every other alarm state,
+                                // including Responding, shows as Yes, which is an active
                                 // alarm.
-                                case AlarmStates.AlarmAcknowledge:
+                                case AlarmStates.Ack:
                                     ACSalarm.State = ACSAlarmState.No;
                                     break;
-                                case AlarmStates.Alarming:
+                                case AlarmStates.Pending:
                                     ACSalarm.State = ACSAlarmState.Yes;
                                     break;
-                                case AlarmStates.AutoAcknowledge:
+                                case AlarmStates.Responding:
                                     ACSalarm.State = ACSAlarmState.Yes;
                                     break;
                                 default:
@@ -328,13 +322,13 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                         {
                             // This mapping must stay the same as the one in GetAlarm, so both
                             // paths report the same state.
-                            case AlarmStates.AlarmAcknowledge:
+                            case AlarmStates.Ack:
                                 ACSalarm.State = ACSAlarmState.No;
                                 break;
-                            case AlarmStates.Alarming:
+                            case AlarmStates.Pending:
                                 ACSalarm.State = ACSAlarmState.Yes;
                                 break;
-                            case AlarmStates.AutoAcknowledge:
+                            case AlarmStates.Responding:
                                 ACSalarm.State = ACSAlarmState.Yes;
                                 break;
                             default:
@@ -501,13 +495,13 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                 {
                     switch (state)
                     {
-                        // No sets AlarmAcknowledge and Yes sets AutoAcknowledge. GetAlarm reads
-                        // AutoAcknowledge back as Yes, so the state set here matches the state
+                        // No sets Ack and Yes sets Responding. GetAlarm reads
+                        // Responding back as Yes, so the state set here matches the state
                         // read back.
                         case ACSAlarmState.No:
-                            return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.AlarmAcknowledge, "by Pelco VideoXpert Integration driver via ACV");
+                            return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.Ack, "by Pelco VideoXpert Integration driver via ACV");
                         case ACSAlarmState.Yes:
-                            return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.AutoAcknowledge, "by Pelco VideoXpert Integration driver via ACV");
+                            return connection.AlarmUpdate(new Guid(IdSplit[1].Replace("S_", "")), AlarmStates.Responding, "by Pelco VideoXpert Integration driver via ACV");
                         default:
                             break;
                     }
