@@ -24,8 +24,7 @@ namespace Talrator.EvraBex.Client.DiagnositicsUtility
         #region Save and Restore Settings
 
         /// <summary>
-        /// Returns false on every path, including after a successful write, so callers cannot use
-        /// the result to tell whether the save worked.
+        /// Returns true after a successful write, false when the save failed.
         /// </summary>
         public Boolean SaveSettings()
         {
@@ -45,9 +44,10 @@ namespace Talrator.EvraBex.Client.DiagnositicsUtility
                     new XmlSerializer(this.GetType()).Serialize(writer, this, ns);
                 }
 
-                // Throws if the Talrator folder does not exist, since nothing here creates it; the
-                // exception is swallowed and nothing is saved.
+                // A new user has no Talrator folder yet, so it is created first.
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 System.IO.File.WriteAllText(filePath, sb.ToString());
+                return true;
 
             }
             catch (Exception e)

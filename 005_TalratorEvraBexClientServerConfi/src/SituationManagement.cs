@@ -43,6 +43,11 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 datagridview.Rows.Add();
                 // With AllowUserToAddRows false there is no placeholder row, so Count - 1 is
                 // always the row just added.
+                // Each row's Tag holds the Situations instance itself, taken from situations or
+                // from its parent's SubSituations. The edit handlers write through it, so a later
+                // ID lookup reaches the same object when IDs are unique. It is set first because
+                // under Mono the first combo Items access below already selects row 0.
+                datagridview.Rows[datagridview.Rows.Count - 1].Tag = s;
                 datagridview.Rows[datagridview.Rows.Count - 1].Cells[0].Value = s.Name;
                 datagridview.Rows[datagridview.Rows.Count - 1].Cells[1].Value = s.DeviceName;
                 // Device name is display-only. CellEndEdit has no branch for column 1.
@@ -81,10 +86,6 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 datagridview.Rows[datagridview.Rows.Count - 1].Cells[3].Value = ((AlarmSeverities)s.Severity).ToString();
                 datagridview.Rows[datagridview.Rows.Count - 1].Cells[4].Value = s.isACKNeeded;
                 datagridview.Rows[datagridview.Rows.Count - 1].Cells[5].Value = s.isEnabled;
-                // Each row's Tag holds the Situations instance itself, taken from situations or
-                // from its parent's SubSituations. The edit handlers write through it, so a later
-                // ID lookup reaches the same object when IDs are unique.
-                datagridview.Rows[datagridview.Rows.Count - 1].Tag = s;
             }
         }
 
