@@ -23,7 +23,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 // "a<b" cannot break the request XML.
                 parameters += string.Format("<param><value>{0}</value></param>", System.Security.SecurityElement.Escape(Params[i]));
             }
-            return string.Format("<?xmlversion=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
+            return string.Format("<?xml version=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
         }
         /// <summary>
         /// Builds a methodCall with typed values chosen by each parameter's runtime type. Int32,
@@ -69,7 +69,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     parameters += string.Format("<param><value>{0}</value></param>", System.Security.SecurityElement.Escape(param.ToString()));
                 }
             }
-            return string.Format("<?xmlversion=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
+            return string.Format("<?xml version=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
         }
 
         /// <summary>
@@ -230,9 +230,22 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 return AlarmList;
             }
 
+            /// <summary>
+            /// The state comes back as an i4. A fault reply, or a number that does not parse,
+            /// gives 0, which is none of the named states.
+            /// </summary>
             public static AlarmStates AlarmGetState(string Username, string Password, Guid AlarmGuid, SendCommand Callback)
             {
-                return AlarmStates.Completed;
+                string[] Params = { Username, Password, AlarmGuid.ToString() };
+                string Command = GenerateXMLForCommand("AlarmGetState", Params);
+                string ResponseText = Callback(Command);
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(ResponseText);
+                AlarmStates State = 0;
+                XmlNode StateNode = doc.SelectSingleNode("methodResponse/params/param/value/i4");
+                if (StateNode != null) Enum.TryParse<AlarmStates>(StateNode.InnerText, out State);
+                return State;
             }
             /// <summary>
             /// The alarm guid goes as a string and the state as its i4 number. For example, Ack is
@@ -478,7 +491,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 // The last element must be integer text. Only the elements before it are
                 // XML-escaped.
                 parameters += string.Format("<param><value><i4>{0}</i4></value></param>", Params[Params.Length-1]);
-                return string.Format("<?xmlversion=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
+                return string.Format("<?xml version=\"1.0\"?><methodCall><methodName>{0}</methodName><params>{1}</params></methodCall>", Command, parameters);
 
             }
 
@@ -964,9 +977,21 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 return ParseDoorAllScheduled(ResponseText);
             }
             
+            /// <summary>
+            /// Each array element holds a scheduled action and the members of its door, so the
+            /// reply is read by both list parsers. A later element with the same action replaces
+            /// an earlier one.
+            /// </summary>
             private static Dictionary<DoorScheduledAction.ScheduledAction, Door> ParseDoorAllScheduled(string response)
             {
-                return null;
+                List<DoorScheduledAction> Actions = ParseDoorScheduled(response);
+                List<Door> Doors = ParseDoorList(response);
+                Dictionary<DoorScheduledAction.ScheduledAction, Door> DoorList = new Dictionary<DoorScheduledAction.ScheduledAction, Door>();
+                for (int i = 0; i < Actions.Count; i++)
+                {
+                    DoorList[Actions[i].Action] = Doors[i];
+                }
+                return DoorList;
             }
             public static DoorSecurityLevel DoorGetSecurityLevel(string Username, string Password, Guid DoorGuid, SendCommand Callback)
             {
@@ -984,9 +1009,52 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 return ParseDoorSecurityLevel(ResponseText);
             }
             
+            /// <summary>
+            /// Expects a single struct, like ParseDoorStatus. ItemStatusValue is the level number
+            /// and ItemStatus the colour, by name or number.
+            /// </summary>
             private static DoorSecurityLevel ParseDoorSecurityLevel(string response)
             {
-                return null;
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(response);
+                XmlNodeList Doors = doc.SelectNodes("methodResponse/params/param/value/struct");
+                DoorSecurityLevel Door = new DoorSecurityLevel();
+                if (Doors != null)
+                {
+                    foreach (XmlNode _Door in Doors)
+                    {
+                        XmlNodeList props = _Door.SelectNodes("member");
+                        if (props != null)
+                        {
+                            foreach (XmlNode prop in props)
+                            {
+                                XmlNode name = prop.SelectSingleNode("name");
+                                XmlNode value = prop.SelectSingleNode("value");
+                                if (name != null && value != null)
+                                {
+                                    if (name.InnerText == "ItemGuid")
+                                    {
+                                        Door.ItemGuid = value.InnerText != "" ? new Guid(value.InnerText) : new Guid();
+                                    }
+                                    else if (name.InnerText == "ItemName")
+                                    {
+                                        Door.ItemName = value.InnerText;
+                                    }
+                                    else if (name.InnerText == "ItemStatusValue")
+                                    {
+                                        int.TryParse(value.InnerText, out Door.ItemStatusValue);
+                                    }
+                                    else if (name.InnerText == "ItemStatus")
+                                    {
+                                        Enum.TryParse<DoorSecurityLevel.SecurityStatus>(value.InnerText, out Door.Status);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                return Door;
             }
             public static DoorStatus DoorGetStatus(string Username, string Password, Guid TerminalGuid, SendCommand Callback) 
             {
@@ -1232,11 +1300,72 @@ namespace Talrator.EvraBex.Server.SDKDriver
             }
             public static List<Event> EventGetAllScheduled(string Username, string Password, Guid PartitionGuid, SendCommand Callback)
             {
-                return null; 
+                string[] Params = { Username, Password, PartitionGuid.ToString() };
+                string Command = GenerateXMLForCommand("EventGetAllScheduled", Params);
+                string ResponseText = Callback(Command);
+                return ParseEventScheduled(ResponseText);
             }
             public static List<Event> EventGetAllScheduled(string Username, string Password, string PartitionName, SendCommand Callback)
             {
-                return null;
+                string[] Params = { Username, Password, PartitionName };
+                string Command = GenerateXMLForCommand("EventGetAllScheduledByName", Params);
+                string ResponseText = Callback(Command);
+                return ParseEventScheduled(ResponseText);
+            }
+
+            /// <summary>
+            /// Same array-of-structs rules as ParseDoorScheduled. ScheduledTime is parsed in the
+            /// current culture.
+            /// </summary>
+            private static List<Event> ParseEventScheduled(string response)
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(response);
+                XmlNodeList Events = doc.SelectNodes("methodResponse/params/param/value/array/data/value");
+                List<Event> EventList = new List<Event>();
+                if (Events != null)
+                {
+                    foreach (XmlNode Event in Events)
+                    {
+                        Event P = new Event();
+                        XmlNodeList Members = Event.SelectNodes("struct");
+                        if (Members != null)
+                        {
+                            foreach (XmlNode Member in Members)
+                            {
+                                XmlNodeList props = Member.SelectNodes("member");
+                                if (props != null)
+                                {
+                                    foreach (XmlNode prop in props)
+                                    {
+                                        XmlNode name = prop.SelectSingleNode("name");
+                                        XmlNode value = prop.SelectSingleNode("value");
+                                        if (name != null && value != null)
+                                        {
+                                            if (name.InnerText == "Action") Enum.TryParse<EventAction>(value.InnerText, out P.ScheduledAction);
+                                            else if (name.InnerText == "ItemName") P.ItemName = value.InnerText;
+                                            else if (name.InnerText == "ItemGuid")
+                                            {
+                                                P.ItemGuid = value.InnerText != "" ? new Guid(value.InnerText) : new Guid();
+                                            }
+                                            else if (name.InnerText == "PartitionName") P.PartitionName = value.InnerText;
+                                            else if (name.InnerText == "PartitionGuid")
+                                            {
+                                                P.PartitionGuid = value.InnerText != "" ? new Guid(value.InnerText) : new Guid();
+                                            }
+                                            else if (name.InnerText == "Public") P.IsPublic = (value.InnerText == "1");
+                                            else if (name.InnerText == "ScheduledID") int.TryParse(value.InnerText, out P.ScheduledID);
+                                            else if (name.InnerText == "ScheduledTime") DateTime.TryParse(value.InnerText, out P.ScheduledTime);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        EventList.Add(P);
+                    }
+                }
+                return EventList;
             }
             public static Boolean EventTrigger(string Username, string Password, Guid EventGuid, SendCommand Callback)
             {
@@ -1418,9 +1547,44 @@ namespace Talrator.EvraBex.Server.SDKDriver
             return ParseInputStatus(ResponseText);
         }
         
+            /// <summary>
+            /// Expects a single struct. Unlike ParseDoorStatus, the status and the time are read
+            /// from the value text, as ParseOutputStatus reads them.
+            /// </summary>
             private static InputStatus ParseInputStatus(string response)
             {
-                return null;
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.LoadXml(response);
+                XmlNodeList Inputs = doc.SelectNodes("methodResponse/params/param/value/struct");
+                InputStatus Input = new InputStatus();
+                if (Inputs != null)
+                {
+                    foreach (XmlNode _Input in Inputs)
+                    {
+                        XmlNodeList props = _Input.SelectNodes("member");
+                        if (props != null)
+                        {
+                            foreach (XmlNode prop in props)
+                            {
+                                XmlNode name = prop.SelectSingleNode("name");
+                                XmlNode value = prop.SelectSingleNode("value");
+                                if (name != null && value != null)
+                                {
+                                    if (name.InnerText == "ItemGuid")
+                                    {
+                                        Input.ItemGuid = value.InnerText != "" ? new Guid(value.InnerText) : new Guid();
+                                    }
+                                    else if (name.InnerText == "ItemName") Input.ItemName = value.InnerText;
+                                    else if (name.InnerText == "ItemStatus") Enum.TryParse<InputStatus.InputStatusCodes>(value.InnerText, out Input.ItemStatus);
+                                    else if (name.InnerText == "ItemStatusText") Input.ItemStatusText = value.InnerText;
+                                    else if (name.InnerText == "ItemStatusTime") DateTime.TryParse(value.InnerText, out Input.ItemStatusTime);
+                                }
+                            }
+                        }
+                    }
+                }
+                return Input;
             }
         }
         //----------------------- OUTPUT ---------------------------------
