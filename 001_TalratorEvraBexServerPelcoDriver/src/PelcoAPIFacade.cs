@@ -68,9 +68,13 @@ namespace Talrator.EvraBex.Server.PelcoDriver
             }
             catch
             {
-                // On any exception the loop reconnects and then re-enters itself.
-                Reconnect();
-                KeepAlive();
+                // On any exception the loop reconnects and then re-enters itself, unless Dispose
+                // has cleared StayConnected (its Abort lands here too).
+                if (StayConnected)
+                {
+                    Reconnect();
+                    KeepAlive();
+                }
             }
         }
 
@@ -160,6 +164,9 @@ namespace Talrator.EvraBex.Server.PelcoDriver
             {
                 _logger.LogError("InitEventListening. {0}", ex.ToString());
             }
+
+            // The connection is set up: from here the keep-alive loop watches it.
+            KeepAliveThread.Start();
 
         }
 
