@@ -14,7 +14,7 @@ namespace Talrator.EvraBex.Tests
     {
         public const int RpcPort = 42200, RmsPort = 42300;
         public const string User = "vxdriver", Password = "P2000-stand-in";
-        public static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+        public static readonly string DataDir = Path.Combine(Path.GetDirectoryName(typeof(APIFacadeTests).Assembly.Location), "data");
         public readonly P2000RpcServer Server = new P2000RpcServer(P2000Site.Load(Path.Combine(DataDir, "site.xml")), "127.0.0.1", RpcPort);
         public readonly APIFacade Facade = new APIFacade(new TestLog(), "UTC");
         public readonly BlockingCollection<APIFacade.APIEvent> Events = new BlockingCollection<APIFacade.APIEvent>();

@@ -82,7 +82,7 @@ namespace Talrator.EvraBex.Tests
         /// <summary>Copies the driver and what it needs to a temp folder; ServerConfig.xml gets the given ports.</summary>
         static string CopyDriver(int vx, int acs, int rpc, int rms)
         {
-            string src = AppDomain.CurrentDomain.BaseDirectory, dir = Path.Combine(Path.GetTempPath(), "driver-process-" + Guid.NewGuid().ToString("N"));
+            string src = Path.GetDirectoryName(typeof(DriverProcessTests).Assembly.Location), dir = Path.Combine(Path.GetTempPath(), "driver-process-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "Resources"));
             var files = Directory.GetFiles(src, "*.dll").Concat(Directory.GetFiles(Path.Combine(src, "Resources"), "*.jpg"))
                 .Concat(new[] { Exe, Exe + ".config", "log4net.config", "VxDataSources.xml" }.Select(f => Path.Combine(src, f)));

@@ -148,7 +148,7 @@ namespace CPPCli
 
         public List<DataSource> GetDataSources()
         {
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VxDataSources.xml");
+            string file = Path.Combine(Path.GetDirectoryName(typeof(VXSystem).Assembly.Location), "VxDataSources.xml");
             return XDocument.Load(file).Root.Elements("DataSource").Select(x =>
             {
                 var presets = x.Elements("Preset").Select(p => new Preset { Name = (string)p.Attribute("Name") }).ToList();
