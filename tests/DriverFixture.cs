@@ -52,11 +52,11 @@ namespace Talrator.EvraBex.Tests
         }
 
         /// <summary>The VX stand-in's injected events: one line each, tab-separated.</summary>
-        public List<string[]> VxEvents()
+        public static List<string[]> VxEvents(int port = 41080)
         {
             using (var web = new WebClient())
             {
-                return web.DownloadString("http://127.0.0.1:41080/events").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                return web.DownloadString("http://127.0.0.1:" + port + "/events").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(l => l.Split('\t')).ToList();
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using P2000Server;
 using Xunit;
@@ -99,14 +98,8 @@ namespace Talrator.EvraBex.Tests
         static void AssertAlarmReachesVx(int rms, int vx)
         {
             P2000EventSender.Send("127.0.0.1", rms, "data/events/alarm-fire.xml");
-            Assert.True(DriverFixture.WaitUntil(() =>
-            {
-                using (var web = new WebClient())
-                {
-                    return web.DownloadString($"http://127.0.0.1:{vx}/events").Split('\n').Select(l => l.Split('\t'))
-                        .Any(e => e.Length > 1 && e[0].StartsWith($"127.0.0.1:{rms}#") && e[1] == "external/JCIP2000/Fire Alarm");
-                }
-            }), "no Fire Alarm on the VX console");
+            Assert.True(DriverFixture.WaitUntil(() => DriverFixture.VxEvents(vx)
+                .Any(e => e[0].StartsWith($"127.0.0.1:{rms}#") && e[1] == "external/JCIP2000/Fire Alarm")), "no Fire Alarm on the VX console");
         }
 
         static int Run(string file, string args)

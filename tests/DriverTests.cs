@@ -59,7 +59,7 @@ namespace Talrator.EvraBex.Tests
             Assert.Equal("external/JCIP2000/" + type, vx[1]);
             Has(vx, "Type=" + type, "Site=HQ", detail);
             HasData(vx, "alarm_id", C + alarmGuid);
-            Assert.Single(_driver.VxEvents(), e => e[0] == C + alarmGuid);
+            Assert.Single(DriverFixture.VxEvents(), e => e[0] == C + alarmGuid);
         }
 
         [Fact]
@@ -77,15 +77,15 @@ namespace Talrator.EvraBex.Tests
 
             // A panel operator's acknowledgement acknowledges the VX event.
             _driver.Send("alarm-input-point-acknowledged.xml");
-            Assert.True(DriverFixture.WaitUntil(() => _driver.VxEvents().First(e => e[0] == C + InputAlarm)[3] == "Acknowledged"));
+            Assert.True(DriverFixture.WaitUntil(() => DriverFixture.VxEvents().First(e => e[0] == C + InputAlarm)[3] == "Acknowledged"));
 
             // Back to Secure, already acknowledged: the #S_ copy goes out under the link's situation type
             // (the link override is written into the secure situation too) and is acknowledged at once.
             var secure = SendAndWait("alarm-input-point-secure.xml", C + "S_" + InputAlarm);
             Assert.Equal("external/JCIP2000/Front Entrance Input", secure[1]);
             Assert.Contains("Type=Input Point Alarm Secure", secure);
-            Assert.True(DriverFixture.WaitUntil(() => _driver.VxEvents().First(e => e[0] == C + "S_" + InputAlarm)[3] == "Acknowledged"));
-            Assert.Single(_driver.VxEvents(), e => e[0] == C + InputAlarm);
+            Assert.True(DriverFixture.WaitUntil(() => DriverFixture.VxEvents().First(e => e[0] == C + "S_" + InputAlarm)[3] == "Acknowledged"));
+            Assert.Single(DriverFixture.VxEvents(), e => e[0] == C + InputAlarm);
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace Talrator.EvraBex.Tests
         {
             Assert.Equal("HTTP/1.1 200 OK", _driver.Send("alarm-av-behavior.xml").Trim());
             Assert.True(DriverFixture.WaitUntil(() => Count("SendAlarm Skipping: external/JCIP2000/AV Behavior Alarm at 2025-03-14T09:24:00 - Situation Disabled") > 0));
-            Assert.DoesNotContain(_driver.VxEvents(), e => e[0] == C + "901526e4-0003-42a1-a675-565543dd7764");
+            Assert.DoesNotContain(DriverFixture.VxEvents(), e => e[0] == C + "901526e4-0003-42a1-a675-565543dd7764");
         }
 
         [Fact]

@@ -199,9 +199,7 @@ namespace Talrator.EvraBex.Tests
             Directory.CreateDirectory(logFolder);
             facade.InitEventListening();
 
-            for (int i = 0; i < 80 && facade.GetCameras() == null; i++)
-                Thread.Sleep(100);
-            Assert.NotNull(facade.GetCameras());
+            Assert.True(DriverFixture.WaitUntil(() => facade.GetCameras() != null, 8));
             Operator(42021, "events");
 
             // Refresh answers Success on the live connection: no further reconnect.
