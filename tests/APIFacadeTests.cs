@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using P2000Server;
 using Talrator.EvraBex.Server.SDKDriver;
 using Xunit;
@@ -55,7 +61,7 @@ namespace Talrator.EvraBex.Tests
         [Fact]
         public void VersionPartitionsPanelsComponentsTerminalsAndDeviceTree()
         {
-            Assert.Equal(3, _facade.P2000GetVersion(null, null).MajorVersion);
+            Assert.Equal(3, _facade.P2000GetVersion(P2000Connection.User, P2000Connection.Password).MajorVersion);
             Assert.Equal(new[] { "Main Campus", "Warehouse" }, _facade.PartitionGetList().Select(p => p.PartitionName));
             Assert.Equal("CK721-A", _facade.PanelGetList(MainCampus).Single().ItemModel);
             Assert.Equal(LobbyPanel, _facade.PanelGetList("Main Campus").Single().ItemGuid);
@@ -69,11 +75,13 @@ namespace Talrator.EvraBex.Tests
         }
 
         [Fact]
-        public void ConnectWithWrongPasswordFailsWithTheFaultText()
+        public void ConnectFailsWithAWrongPasswordOrABusyRmsPort()
         {
             var facade = new APIFacade(new TestLog(), "UTC");
             Assert.False(facade.Connect("127.0.0.1", P2000Connection.RpcPort, P2000Connection.RmsPort + 1, P2000Connection.User, "wrong"));
             Assert.Equal("Invalid user name or password", facade.ErrorMessage);
+            // The fixture's facade listens on the rms port: no events could reach this one.
+            Assert.False(new APIFacade(new TestLog(), "UTC").Connect("127.0.0.1", P2000Connection.RpcPort, P2000Connection.RmsPort, P2000Connection.User, P2000Connection.Password));
         }
 
         [Fact]
@@ -99,6 +107,7 @@ namespace Talrator.EvraBex.Tests
         {
             Assert.Equal(3, _facade.GetCardHolders(null).Count);
             Assert.Equal(new[] { "Smith", "Garcia" }, _facade.GetCardHolders(MainCampus).Select(c => c.CardHolderLastName));
+            Assert.Equal(new[] { "Smith", "Garcia" }, CardHolder.CardHolderGetList(P2000Connection.User, P2000Connection.Password, "Main Campus", _facade.commandResponse).Select(c => c.CardHolderLastName));
             var badge = _facade.BadgeGetInfoDetailed("2001", "HQ");
             Assert.Equal(new object[] { 2001, "Maria", MariaGarcia }, new object[] { badge.BadgeNumber, badge.CardholderFirstName, badge.CardholderGuid });
             Assert.Equal(Guid.Empty, _facade.BadgeGetInfoDetailed("2001", "Elsewhere").CardholderGuid);
@@ -227,6 +236,7 @@ namespace Talrator.EvraBex.Tests
             var message = (MessageDecode)e.OriginalMessage.message;
             Assert.Equal("HQ", message.siteName);
             Assert.Equal(new DateTime(2025, 3, 14), message.timestampInLocalTime.ToUniversalTime().Date);
+            Assert.Equal(new object[] { DateTimeKind.Utc, message.timestampInLocalTime.ToUniversalTime() }, new object[] { e.TimeUTC.Kind, e.TimeUTC });
             if (message is AlarmMessage)
                 Assert.Equal(message.itemName, _facade.AlarmGetList((Guid?)null).Single(a => a.ItemGuid == ((AlarmMessage)message).alarmGuid).ItemName);
             else if (message is RealTimeDataMessage && ((RealTimeDataMessage)message).badgeNumber != 0)
@@ -252,6 +262,65 @@ namespace Talrator.EvraBex.Tests
             var secure = Send("alarm-input-point-secure.xml");
             Assert.Equal(new object[] { alarm.alarmGuid, AlarmMessage.ConditionState.Secure }, new object[] { secure.alarmGuid, secure.conditionState });
             Assert.InRange((secure.conditionTimestampLocal - alarm.conditionTimestampLocal).TotalMinutes, 0, 5);
+        }
+
+        static string EventFile(string file)
+        {
+            return File.ReadAllText(Path.Combine(P2000Connection.DataDir, "events", file));
+        }
+
+        [Fact]
+        public void RmsListenerKeepsEachConnectionsPacketsWhole()
+        {
+            byte[] fire = Encoding.ASCII.GetBytes(EventFile("alarm-fire.xml")), badge = Encoding.ASCII.GetBytes(EventFile("badge.xml")), audit = Encoding.ASCII.GetBytes(EventFile("audit.xml"));
+            var types = new List<Type>();
+            using (var first = new TcpClient("127.0.0.1", P2000Connection.RmsPort))
+            using (var second = new TcpClient("127.0.0.1", P2000Connection.RmsPort))
+            {
+                // Half a fire alarm from one panel; from the other a whole badge message with half an audit message behind it.
+                first.GetStream().Write(fire, 0, fire.Length / 2);
+                Thread.Sleep(300);
+                second.GetStream().Write(badge.Concat(audit.Take(audit.Length / 2)).ToArray(), 0, badge.Length + audit.Length / 2);
+                Thread.Sleep(300);
+                second.GetStream().Write(audit, audit.Length / 2, audit.Length - audit.Length / 2);
+                first.GetStream().Write(fire, fire.Length / 2, fire.Length - fire.Length / 2);
+                APIFacade.APIEvent e;
+                while (types.Count < 3 && _p2000.Events.TryTake(out e, 10000)) types.Add(e.OriginalMessage.messageType);
+            }
+            Assert.Equal(new[] { typeof(AuditMessage), typeof(BadgeData), typeof(FireAlarm) }, types.OrderBy(t => t.Name));
+
+            // A panel that closes its connection in the middle of a packet: its reader stops reading.
+            using (var third = new TcpClient("127.0.0.1", P2000Connection.RmsPort))
+                third.GetStream().Write(fire, 0, fire.Length / 2);
+            var log = (TestLog)_facade._logger;
+            Func<int> reads = () => { lock (log.Lines) return log.Lines.Count(l => l.Contains(" IN: ")); };
+            Thread.Sleep(500);
+            int before = reads();
+            Thread.Sleep(500);
+            Assert.Equal(before, reads());
+        }
+
+        [Fact]
+        public void PanelMessagesReadTheSameUnderAnyCultureAndSkipEmptyGuids()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                // A Buddhist-calendar culture reads the panel's years as its own.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                var fire = (FireAlarm)JCIP2000Messages.Parse(EventFile("alarm-fire.xml"), "UTC").message;
+                Assert.Equal(new[] { 2025, 2025 }, new[] { fire.alarmTimestamp.Year, fire.conditionTimestampLocal.Year });
+
+                // A decimal-comma culture, and guid elements left empty.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                string xml = Regex.Replace(EventFile("badge.xml"), "<(PanelGuid|CardholderGuid)>[^<]*<", "<$1><");
+                var badge = (BadgeData)JCIP2000Messages.Parse(xml.Replace("<SecurityLevel>", "<ActionInterlockValue1>1.5</ActionInterlockValue1><SecurityLevel>"), "UTC").message;
+                Assert.Equal(new object[] { 1.5f, Guid.Empty, Guid.Empty, "Maria" }, new object[] { badge.actionInterlockValue1, badge.panelGuid, badge.cardHolderGuid, badge.cardHolderFirstName });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -86,6 +86,11 @@ namespace Talrator.EvraBex.Tests
             Assert.Single(list, s => s.EventType == "Fire Alarm Secure");
             Assert.Equal(41, list[2].ID);
             Assert.Equal(18 + 13, list.Length);
+
+            // A replaced ID skips one that a later stored entry holds.
+            var ids = Utilities.SituationsEnabledGenerator(new[] { new ServerSettings.Situations(0, "Fire Alarm", "dev", "Fire Alarm", 3, true, true),
+                new ServerSettings.Situations(1, "Muster Alarm", "dev", "Muster Alarm", 3, true, true) }).Select(s => s.ID);
+            Assert.Equal(ids.Distinct(), ids);
         }
     }
 }

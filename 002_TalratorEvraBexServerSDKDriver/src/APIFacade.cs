@@ -84,7 +84,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     Event.TimeUTC = DateTime.UtcNow;
                     if (message.message is MessageDecode)
                     {
-                        Event.TimeUTC = (message.message as MessageDecode).timestampInLocalTime;
+                        Event.TimeUTC = (message.message as MessageDecode).timestampInLocalTime.ToUniversalTime();
                     }
                     Event.DataType = PelcoDataType.Event;
                     if (message.messageType == typeof(FireAlarm))               Event.Description = "New Fire PelcoCommands.Alarm";
@@ -175,7 +175,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 _connected = _rmsPort == -1 || _commsChannel.InitListener(_rmsPort);
 
                 JCIP2000Commands.P2000 ServerVersionInfo = JCIP2000Commands.P2000.P2000GetVersion(_username, _password, commandResponse);
-                if (ServerVersionInfo.MajorVersion != 0)
+                // A listener that failed to start keeps the connection failed.
+                if (_connected && ServerVersionInfo.MajorVersion != 0)
                 {
                     _connected = true;
                 }
@@ -583,7 +584,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
         public JCIP2000Commands.P2000 P2000GetVersion(string Username, string Password)
         {
-            return JCIP2000Commands.P2000.P2000GetVersion(_username, _password, commandResponse);
+            return JCIP2000Commands.P2000.P2000GetVersion(Username, Password, commandResponse);
         }
 
         public JCIP2000Commands.Panel.Components PanelGetComponents(Guid PanelGuid, Guid PartitionGuid)

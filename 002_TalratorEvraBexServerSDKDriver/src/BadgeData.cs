@@ -44,7 +44,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/CardholderGuid");
             if (xmlNode != null)
-                this.cardHolderGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.cardHolderGuid);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/CardholderFirstName");
             if (xmlNode != null)
@@ -64,7 +64,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/ActionInterlockValue1");
             if (xmlNode != null)
-                float.TryParse(xmlNode.InnerText, out this.actionInterlockValue1);
+                float.TryParse(xmlNode.InnerText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.actionInterlockValue1);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/ActionInterlockID2");
             if (xmlNode != null)
@@ -72,7 +72,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/ActionInterlockValue2");
             if (xmlNode != null)
-                float.TryParse(xmlNode.InnerText, out this.actionInterlockValue2);
+                float.TryParse(xmlNode.InnerText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.actionInterlockValue2);
 
         }
 

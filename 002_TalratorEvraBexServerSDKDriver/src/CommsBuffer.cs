@@ -27,7 +27,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
         {
             lock (_data)
             {
-                _data = new byte[_data.Length];
+                // Cleared in place: _data is also the lock object, so it is never replaced.
+                Array.Clear(_data, 0, _data.Length);
                 _dataLength = 0;
             }
         }
@@ -64,17 +65,17 @@ namespace Talrator.EvraBex.Server.SDKDriver
         {
             if (data != null)
             {
-                int trueLength = data.Length < length ? data.Length : length;
-                // Determine if we need to clear out the buffer length
-                int offset = 0;
-                if (_dataLength + trueLength > _bufferSize)
-                {
-                    offset = (_dataLength + trueLength) - _bufferSize;
-                }
-
-                // Add the data to the end of the buffer
+                // Add the data to the end of the buffer; the offset is worked out under the same lock
                 lock (_data)
                 {
+                    int trueLength = data.Length < length ? data.Length : length;
+                    // Determine if we need to clear out the buffer length
+                    int offset = 0;
+                    if (_dataLength + trueLength > _bufferSize)
+                    {
+                        offset = (_dataLength + trueLength) - _bufferSize;
+                    }
+
                     if (offset >= _dataLength)
                     {
                         _dataLength = trueLength > _bufferSize ? _bufferSize : trueLength;

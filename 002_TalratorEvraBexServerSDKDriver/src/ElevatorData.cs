@@ -46,7 +46,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             s += "ElevatorData:\n";
             s += $"  elevatorType: {this.elevatorType}\n";
-            s += $"  : {this.elevatorID}\n";
+            s += $"  elevatorID: {this.elevatorID}\n";
             if (this.elevatorName != null)
                 s += $"  elevatorName: {this.elevatorName}\n";
             s += $"  elevatorFloor: {this.elevatorFloor}\n";

@@ -58,10 +58,9 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 }
                 else if (param is DateTime)
                 {
-                    // The "o" round-trip format keeps fractional seconds and, for UTC or local
-                    // values, the offset. It is not the compact yyyyMMddTHH:mm:ss form that the
-                    // door status reply is parsed with.
-                    parameters += string.Format("<param><value><dateTime.iso8601>{0}</dateTime.iso8601></value></param>", ((DateTime)param).ToString("o"));
+                    // The compact yyyyMMddTHH:mm:ss form, the one the door status reply is parsed
+                    // with.
+                    parameters += string.Format("<param><value><dateTime.iso8601>{0}</dateTime.iso8601></value></param>", ((DateTime)param).ToString("yyyyMMdd\\THH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else
                 {
@@ -519,8 +518,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             public static List<CardHolder> CardHolderGetList(string Username, string Password, string PartitionName, SendCommand Callback)
             {
-                // The by-name list sends no name filters, only the partition name and the count.
-                string[] Params = { Username, Password, PartitionName, CardHolderGetListCount(Username, Password, PartitionName, "*", "*", Callback).ToString() };
+                string[] Params = { Username, Password, PartitionName, "*", "*", CardHolderGetListCount(Username, Password, PartitionName, "*", "*", Callback).ToString() };
                 string Command = GenerateCommand("CardholderGetListByName", Params);
                 string ResponseText = Callback(Command);
                 return ParseCardHolderList(ResponseText);

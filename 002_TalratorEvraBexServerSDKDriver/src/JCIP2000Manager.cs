@@ -63,8 +63,14 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 connection.Connect(p.JCIP2000IP, p.JCIP2000RPCPort, p.JCIP2000Port, p.JCIP2000User, password);
                 connection.EventNotifier += Connection_EventNotifier;
 
-                // Two panels with the same connection string make Add throw, which stops the loop
-                // and leaves the later panels unconnected.
+                // A second panel with the same connection string is logged and disconnected, and
+                // the later panels are still connected.
+                if (Connections.ContainsKey(connection.getConnectionString()))
+                {
+                    _logger.LogWarning("JCIP2000Manager.InitPanels: {0} is configured twice", connection.getConnectionString());
+                    connection.Disconnect();
+                    continue;
+                }
                 Connections.Add(connection.getConnectionString(), connection);
             }
 

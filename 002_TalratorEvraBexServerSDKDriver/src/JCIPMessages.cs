@@ -590,7 +590,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 // The exact format needs a literal T and no fraction or offset. For example,
                 // "2020-01-02T03:04:05" parses, but a trailing "Z" leaves the field at MinValue
                 // before the zone conversion.
-                DateTime.TryParseExact(node.InnerText, "yyyy-MM-dd\\THH:mm:ss", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out this.alarmTimestamp);
+                DateTime.TryParseExact(node.InnerText, "yyyy-MM-dd\\THH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out this.alarmTimestamp);
                 // The alarm time is stored as server local time, not UTC, despite the conversion
                 // step.
                 this.alarmTimestamp = BaseMessage.ToUTC(alarmTimestamp, TimezoneId).ToLocalTime();
@@ -622,7 +622,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
                 // Although the field name ends in Local, the value ends up in the server's local
                 // time, not the panel's.
-                DateTime.TryParseExact(node.InnerText, "yyyy-MM-dd\\THH:mm:ss", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out this.conditionTimestampLocal);
+                DateTime.TryParseExact(node.InnerText, "yyyy-MM-dd\\THH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out this.conditionTimestampLocal);
                 this.conditionTimestampLocal = BaseMessage.ToUTC(conditionTimestampLocal, TimezoneId).ToLocalTime();
             }
 

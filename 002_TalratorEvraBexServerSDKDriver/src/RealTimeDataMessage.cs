@@ -72,7 +72,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/PanelGuid");
             if (xmlNode != null)
-                this.panelGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.panelGuid);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/PanelName");
             if (xmlNode != null)
@@ -84,7 +84,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/TerminalGuid");
             if (xmlNode != null)
-                this.terminalGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.terminalGuid);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/TerminalIndex");
             if (xmlNode != null)
@@ -100,7 +100,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/PointGuid");
             if (xmlNode != null)
-                this.pointGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.pointGuid);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/PointNumber");
             if (xmlNode != null)
@@ -120,7 +120,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/BadgeGuid");
             if (xmlNode != null)
-                this.badgeGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.badgeGuid);
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/EventName");
             if (xmlNode != null)
@@ -132,7 +132,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
             xmlNode = xml.SelectSingleNode("P2000Message/MessageDetails/RTLDataGuid");
             if (xmlNode != null)
-                this.RTLDataGuid = new Guid(xmlNode.InnerText);
+                Guid.TryParse(xmlNode.InnerText, out this.RTLDataGuid);
         }
 
         public override string ToString()
@@ -146,7 +146,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 s += $"  historyTypeName: {this.historyTypeName}\n";
             s += $"  historyGroup: {this.historyGroup}\n";
             if (this.historyGroupName != null)
-                s += $"  : {this.historyGroupName}\n";
+                s += $"  historyGroupName: {this.historyGroupName}\n";
             s += $"  localTimestamp: {this.localTimestamp}\n";
             s += $"  panelID: {this.panelID}\n";
             s += $"  panelGuid: {this.panelGuid}\n";

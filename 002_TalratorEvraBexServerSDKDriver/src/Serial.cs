@@ -115,7 +115,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     {
                         SetMessage(bytes, startIndex, endIndex + PACKET_END.Length - startIndex);
                         MessageType = MESSAGETYPE.Event;
-                        return endIndex + 1;
+                        return endIndex + PACKET_END.Length;
                     }
                 }
             }
@@ -172,7 +172,6 @@ namespace Talrator.EvraBex.Server.SDKDriver
         // TCP Listening
         private Thread _listenerThread = null;
         private int _port = 30001; // port to receive events on.
-        private CommsBuffer _buffer = new CommsBuffer(BUFF_SIZE);
         private bool _initialised = false;
         private List<Thread> _clientThreads = new List<Thread>();
         private DateTime _lastAliveMessageTime;
@@ -356,6 +355,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
             sb.Append("\r");
             byte[] arrHTTPResponse = System.Text.Encoding.ASCII.GetBytes(sb.ToString());
             NetworkStream stream = client.GetStream();
+            // Each connection keeps its own buffer, so two panels sending at once do not mix bytes.
+            CommsBuffer buffer = new CommsBuffer(BUFF_SIZE);
             while (true)
             {
                 try
@@ -390,11 +391,17 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     do
                     {
                         int bytesRead = stream.Read(myReadBuffer, 0, myReadBuffer.Length);
+                        // The panel closed the connection before the packet was complete
+                        if (bytesRead == 0)
+                        {
+                            client.Close();
+                            return;
+                        }
                         _logHelper.LogDiagnostic("SerialConnectionManager.ReadDataThread: {0} IN: {1}", GetConnectionString(), Utilities.BytesToStringReport(myReadBuffer, bytesRead, true));
-                        _buffer.AddBytes(myReadBuffer, bytesRead);
+                        buffer.AddBytes(myReadBuffer, bytesRead);
 
                         // Check Message
-                        bytesParsed = serialMessage.ParseMessage(_buffer.Data, _buffer.DataLength);
+                        bytesParsed = serialMessage.ParseMessage(buffer.Data, buffer.DataLength);
                     } // No message yet
                     while (bytesParsed <= 0);
 
@@ -405,14 +412,14 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
                     while (bytesParsed > 0)
                     {
-                        _buffer.RemoveBytes(bytesParsed, 0);
+                        buffer.RemoveBytes(bytesParsed, 0);
 
                         // Process Data
                         HandlePacket(serialMessage);
 
-                        // Check Message
-                        bytesParsed = serialMessage.ParseMessage(_buffer.Data, _buffer.DataLength);
-                        _buffer.ClearBuffer();
+                        // Check Message; the start of a packet still to come stays in the buffer
+                        bytesParsed = serialMessage.ParseMessage(buffer.Data, buffer.DataLength);
+                        if (bytesParsed == 0) buffer.ClearBuffer();
 
                     }
 
@@ -424,6 +431,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 catch (ThreadAbortException)
                 {
                     _logHelper.LogError("SerialConnectionManager.ReadDataThread Thread Exiting");
+                    client.Close();
                     Disconnect();
                     break;
                 }
@@ -432,6 +440,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     _logHelper.LogError("SerialConnectionManager.ReadDataThread: Exception: " + ex.ToString());
                 }
             }
+            client.Close();
         }
 
         private void HandlePacket(JCIP2000SerialMessage dataPacket)

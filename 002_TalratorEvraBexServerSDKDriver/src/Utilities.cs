@@ -46,11 +46,11 @@ namespace Talrator.EvraBex.Server.SDKDriver
             {
                 foreach (ServerSettings.Situations currentEvent in currentList)
                 {
-                    // IDs of zero or below are replaced as they are met. This runs before newID
-                    // has moved past larger IDs later in the list, so a given number can end up on
-                    // two entries.
+                    // IDs of zero or below are replaced as they are met, skipping the IDs that
+                    // stored entries later in the list still hold.
                     if (currentEvent.ID <= 0)
                     {
+                        while (currentList.Any(x => x.ID == newID)) newID++;
                         currentEvent.ID = newID++;
                     }
 

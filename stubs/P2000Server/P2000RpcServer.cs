@@ -29,7 +29,6 @@ namespace P2000Server
             public List<string> Args;
             public Guid? LastPartition;
             int _next;
-            public int Left { get { return Args.Count - _next; } }
             public string Next()
             {
                 if (_next >= Args.Count) throw new P2000Fault(6, "Missing parameter");
@@ -87,7 +86,9 @@ namespace P2000Server
                 doc.XmlResolver = null;
                 doc.LoadXml(request);
                 string method = doc.SelectSingleNode("methodCall/methodName").InnerText;
-                List<string> args = doc.SelectNodes("methodCall/params/param/value").Cast<XmlNode>().Select(v => v.InnerText).ToList();
+                // A dateTime.iso8601 value has the compact XML-RPC form; Call.Time reads it as local time.
+                List<string> args = doc.SelectNodes("methodCall/params/param/value").Cast<XmlNode>().Select(v => v.SelectSingleNode("dateTime.iso8601") == null ? v.InnerText
+                    : DateTime.ParseExact(v.InnerText, "yyyyMMdd'T'HH:mm:ss", CultureInfo.InvariantCulture).ToString("o")).ToList();
                 Console.WriteLine("{0:HH:mm:ss} {1}({2})", DateTime.Now, method, string.Join(", ", args.Where((a, i) => i != 1).Select(a => "\"" + a + "\"")));
                 lock (_site)
                 {
@@ -259,9 +260,8 @@ namespace P2000Server
                 ["CardholderGetListCount"] = c => { var f = PartitionArg(c); return S("Count", s.FindCardholders(f, c.Next(), c.Next()).Count()); },
                 ["CardholderGetList"] = c =>
                 {
-                    // The by-name form may send only the partition and the count.
                     var f = PartitionArg(c);
-                    string first = c.Left > 1 ? c.Next() : "*", last = c.Left > 1 ? c.Next() : "*";
+                    string first = c.Next(), last = c.Next();
                     return A(s.FindCardholders(f, first, last).Take(c.Int()).Select(x => Cardholder(x)));
                 },
                 ["CardholderGetBadgeList"] = c =>
