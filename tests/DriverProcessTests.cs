@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using P2000Server;
 using Xunit;
 
@@ -73,6 +76,34 @@ namespace Talrator.EvraBex.Tests
             }
             finally
             {
+                if (pid != 0 && Alive(pid)) Process.GetProcessById(pid).Kill();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ServiceModeRetriesAFailedStartUntilStopped()
+        {
+            string dir = CopyDriver(43280, 43300, 43223, 43216), lockFile = Path.Combine(dir, "driver.lock"), log = Path.Combine(dir, "Log", "PelcoDriver.log");
+            int pid = 0;
+            var acsPortTaken = new TcpListener(IPAddress.Parse("127.0.0.1"), 43300);
+            acsPortTaken.Start();
+            using (new P2000RpcServer(P2000Site.Load("data/site.xml"), "127.0.0.1", 43223))
+            try
+            {
+                Assert.Equal(0, Run("mono-service", $"-l:{lockFile} -d:{dir} {Path.Combine(dir, Exe)}"));
+                Assert.True(DriverFixture.WaitUntil(() => File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out pid)), "no lock file");
+                // The ACS server cannot bind its port: each start fails and is tried again 5 s later.
+                Assert.True(DriverFixture.WaitUntil(() => Regex.Matches(ReadShared(log), "Start Exception").Count >= 2, 30), ReadShared(log));
+
+                Assert.Equal(0, Run("kill", pid.ToString()));
+                Assert.True(DriverFixture.WaitUntil(() => !Alive(pid), 30), "still running after SIGTERM");
+                string text = ReadShared(log);
+                Assert.DoesNotContain("Starting Worker Thread", text.Substring(text.IndexOf("Stopping PelcoDriverService Service")));
+            }
+            finally
+            {
+                acsPortTaken.Stop();
                 if (pid != 0 && Alive(pid)) Process.GetProcessById(pid).Kill();
                 Directory.Delete(dir, true);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
@@ -80,12 +81,21 @@ namespace Talrator.EvraBex.Tests
             Assert.True(DriverFixture.WaitUntil(() => DriverFixture.VxEvents().First(e => e[0] == C + InputAlarm)[3] == "Acknowledged"));
 
             // Back to Secure, already acknowledged: the #S_ copy goes out under the link's situation type
-            // (the link override is written into the secure situation too) and is acknowledged at once.
+            // (the link applies to the secure situation too) and is acknowledged at once.
             var secure = SendAndWait("alarm-input-point-secure.xml", C + "S_" + InputAlarm);
             Assert.Equal("external/JCIP2000/Front Entrance Input", secure[1]);
             Assert.Contains("Type=Input Point Alarm Secure", secure);
             Assert.True(DriverFixture.WaitUntil(() => DriverFixture.VxEvents().First(e => e[0] == C + "S_" + InputAlarm)[3] == "Acknowledged"));
             Assert.Single(DriverFixture.VxEvents(), e => e[0] == C + InputAlarm);
+
+            // An input point alarm of a terminal with no link keeps its own situation type and no access point.
+            string other = Guid.NewGuid().ToString(), file = Path.GetTempFileName();
+            File.WriteAllText(file, File.ReadAllText("data/events/alarm-input-point.xml").Replace(InputAlarm, other)
+                .Replace(FrontEntrance, "8933f2b4-5e1f-470e-a4c0-241c6278dc70").Replace(">Front Entrance<", ">Server Room<"));
+            var unlinked = SendAndWait(file, C + other);
+            File.Delete(file);
+            Assert.Equal("external/JCIP2000/Input Point Alarm", unlinked[1]);
+            Assert.DoesNotContain(unlinked, p => p.StartsWith("access_point"));
         }
 
         [Fact]

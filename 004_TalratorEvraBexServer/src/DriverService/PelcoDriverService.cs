@@ -76,8 +76,13 @@ namespace Talrator.EvraBex.Server.DriverService
     protected override void OnStop()
     {
       Logger.Debug("Stopping PelcoDriverService Service");
-      // The start thread is not stopped here, so a retry loop still waiting may call Start again
+      // The start thread is ended first, so a retry loop still waiting cannot call Start again
       // after Stop.
+      if (_startThread != null && _startThread.IsAlive)
+      {
+        _startThread.Abort();
+        _startThread.Join();
+      }
       _serviceProcess.Stop();
     }
 

@@ -58,8 +58,8 @@ namespace Talrator.EvraBex.Server.DriverService
             public string UserId { get; set; }
         }
         /// <summary>
-        /// Key is connection string, site name and badge number joined with no separator. Entries
-        /// are overwritten when refreshed and never removed.
+        /// Key is connection string, site name and badge number joined with '#'. Entries are
+        /// overwritten when refreshed and never removed.
         /// </summary>
         private Dictionary<string, BadgeCache> _badgeCache = new Dictionary<string, BadgeCache>();
 
@@ -75,7 +75,7 @@ namespace Talrator.EvraBex.Server.DriverService
 
         /// <summary>
         /// Returns false when the video connection or the panel start fails, and Stop has already
-        /// run by then. An exception is logged and also triggers Stop.
+        /// run by then. An exception is logged, triggers Stop and also returns false.
         /// </summary>
         public bool Start()
         {
@@ -251,7 +251,7 @@ namespace Talrator.EvraBex.Server.DriverService
                 // torn down.
                 if (isFailed) this.Stop();
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -715,6 +715,15 @@ namespace Talrator.EvraBex.Server.DriverService
                     ServerSettings.Situations SecureAlarmSituation = GetSituation("Input Point Alarm Secure");
                     bool isSecureAlarmEnabled = SecureAlarmSituation != null && SecureAlarmSituation.isEnabled;
                     InputPointAlarm Alarm = (InputPointAlarm)e.OriginalMessage.message;
+                    // Alarms of a linked terminal are looked up and sent under the link's situation
+                    // type. It is set on copies, so the situations from settings keep their own
+                    // for the alarms of other terminals.
+                    var link = _settings.InputPointAlarmLinks.Where(x => x.PointGuid.Equals(Alarm.terminalGuid.ToString())).FirstOrDefault();
+                    if (link != null)
+                    {
+                        Situation = new ServerSettings.Situations(Situation.ID, Situation.Name, Situation.DeviceName, Situation.EventType, Situation.Severity, Situation.isACKNeeded, Situation.isEnabled) { SystemSituationOverride = link.EventType };
+                        if (SecureAlarmSituation != null) SecureAlarmSituation = new ServerSettings.Situations(SecureAlarmSituation.ID, SecureAlarmSituation.Name, SecureAlarmSituation.DeviceName, SecureAlarmSituation.EventType, SecureAlarmSituation.Severity, SecureAlarmSituation.isACKNeeded, SecureAlarmSituation.isEnabled) { SystemSituationOverride = link.EventType };
+                    }
 
                     var eventStand = _PelcoSystem.GetAlarm(e.EventSourceName, Situation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid);
                     var eventSecure = isSecureAlarmEnabled ? _PelcoSystem.GetAlarmSecure(e.EventSourceName, SecureAlarmSituation.SituationType, Alarm.conditionTimestampLocal, Alarm.alarmGuid) : null;
@@ -783,10 +792,7 @@ namespace Talrator.EvraBex.Server.DriverService
                         // known.
                         if (Alarm.terminalGuid != Guid.Empty)
                         {
-                            var link = _settings.InputPointAlarmLinks.Where(x => x.PointGuid.Equals(Alarm.terminalGuid.ToString())).FirstOrDefault();
-                            // Writes into the shared Situations object from settings, so the
-                            // override stays in place for later events of this situation until it
-                            // is overwritten again.
+                            // The situation is a copy here when the terminal is linked (above).
                             if (link != null) Situation.SystemSituationOverride = link.EventType;
                             // access_point_* is added only when an override exists, because
                             // SendAlarm falls back to the default situation name without
@@ -2006,13 +2012,13 @@ namespace Talrator.EvraBex.Server.DriverService
             {
                 return null;
             }
-            if (this._badgeCache.ContainsKey(connectionString + siteName + badgeNumber.ToString()))
+            if (this._badgeCache.ContainsKey(connectionString + "#" + siteName + "#" + badgeNumber.ToString()))
             {
                 // Entries older than 6 hours are fetched again. A failed refresh returns null, not
                 // the old entry.
-                if (this._badgeCache[connectionString + siteName + badgeNumber.ToString()].TimestampUTC > DateTime.UtcNow.AddHours(-6))
+                if (this._badgeCache[connectionString + "#" + siteName + "#" + badgeNumber.ToString()].TimestampUTC > DateTime.UtcNow.AddHours(-6))
                 {
-                    return this._badgeCache[connectionString + siteName + badgeNumber.ToString()];
+                    return this._badgeCache[connectionString + "#" + siteName + "#" + badgeNumber.ToString()];
                 }
             }
 
@@ -2038,7 +2044,7 @@ namespace Talrator.EvraBex.Server.DriverService
                                 CardHolder = result.CardholderFirstName + " " + result.CardholderLastName,
                                 UserId = connectionString + "#" + result.CardholderGuid.ToString()
                             };
-                            this._badgeCache[connectionString + siteName + badgeNumber.ToString()] = badgeCache;
+                            this._badgeCache[connectionString + "#" + siteName + "#" + badgeNumber.ToString()] = badgeCache;
                             return badgeCache;
                         }
                     }

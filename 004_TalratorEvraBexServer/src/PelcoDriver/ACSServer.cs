@@ -54,6 +54,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                 // values that the alarm methods return.
                 iconList.Add(new ACSIcon() { Id = "AlarmOn", State = ACSAlarmState.Yes.ToString(), IconImage = ms.ToArray() });
             }
+            img.Dispose();
 
             //Off Light
             img = Image.FromFile(@"Resources/alarmOFF.jpg");
@@ -62,6 +63,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                 img.Save(ms, img.RawFormat);
                 iconList.Add(new ACSIcon() { Id = "AlarmOff", State = ACSAlarmState.No.ToString(), IconImage = ms.ToArray() });
             }
+            img.Dispose();
         }
 
         public bool AckAlarm(string alarmId)
@@ -557,7 +559,9 @@ namespace Talrator.EvraBex.Server.PelcoDriver
 
                                 // The (int) casts cut off the fraction, so a side can come out one
                                 // pixel smaller than the exact ratio gives.
+                                Image original = img;
                                 img = ResizeImage(img, (int)x, (int)y);
+                                original.Dispose();
                             }
 
                             //Add to cache
@@ -566,6 +570,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                                 img.Save(ms, ImageFormat.Jpeg);
                                 _userImageCache[imageId] = new UserImageCacheItem(ms.ToArray());
                             }
+                            img.Dispose();
                         }
                     }
                 }
