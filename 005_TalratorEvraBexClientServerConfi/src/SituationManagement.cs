@@ -143,7 +143,7 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 if (dataGridViewSub.CurrentCell.ColumnIndex == 0)
                 {
                     Situations currentSituation = ((Situations)this.dataGridViewSub.CurrentRow.Tag);
-                    currentSituation.Name = dataGridViewSub.CurrentCell.Value.ToString();
+                    currentSituation.Name = Convert.ToString(dataGridViewSub.CurrentCell.Value);
                     // Tag is reassigned to the same reference, which has no further effect.
                     dataGridViewSub.CurrentRow.Tag = currentSituation;
                     Situations currentMainSituation = ((Situations)dataGridViewMain.CurrentRow.Tag);
@@ -152,7 +152,7 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                     // of SubSituations.
                     Situations tmp = situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Where(x => x.ID == currentSituation.ID).First();
                     situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Remove(tmp);
-                    tmp.Name = dataGridViewSub.CurrentCell.Value.ToString();
+                    tmp.Name = Convert.ToString(dataGridViewSub.CurrentCell.Value);
                     situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Add(tmp);
 
                 }
@@ -226,10 +226,11 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 if (dataGridViewMain.CurrentCell.ColumnIndex == 0)
                 {
                     Situations currentSituation = ((Situations)this.dataGridViewMain.CurrentRow.Tag);
-                    currentSituation.Name = dataGridViewMain.CurrentCell.Value.ToString();
+                    // A cleared cell holds null, which is kept as an empty name.
+                    currentSituation.Name = Convert.ToString(dataGridViewMain.CurrentCell.Value);
                     dataGridViewMain.CurrentRow.Tag = currentSituation;
                     // The lookup uses ID alone. A duplicate ID would update only the first match.
-                    situations.Where(x => x.ID == currentSituation.ID).First().Name = dataGridViewMain.CurrentCell.Value.ToString();
+                    situations.Where(x => x.ID == currentSituation.ID).First().Name = Convert.ToString(dataGridViewMain.CurrentCell.Value);
                 }
                 else if (dataGridViewMain.CurrentCell.ColumnIndex == 2)
                 {
