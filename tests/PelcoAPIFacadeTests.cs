@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using CPPCli;
@@ -188,6 +189,25 @@ namespace Talrator.EvraBex.Tests
             Assert.Contains("\tAcknowledged", Operator(42020, "events"));
             var notFound = Assert.Throws<WebException>(() => Operator(42020, "ack?id=" + Uri.EscapeDataString(fire)));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)notFound.Response).StatusCode);
+        }
+
+        [Fact]
+        public void AfterTheCoreDropsTheSessionTheNewOneStillDeliversOperatorAcks()
+        {
+            var facade = Connect(42022);
+            facade.RegisterAccessControlDevice("ACS", AcsIp, 8080);
+            facade.RegisterSituation3Beeps("Fire", "Fire Alarm", ServerSettings.AlarmSeverities.Critical, true);
+            facade.InitEventListening();
+
+            ((VXSystem)typeof(PelcoAPIFacade).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(facade)).Dispose();
+            Assert.True(DriverFixture.WaitUntil(() => { lock (_log.Lines) return _log.Lines.Any(l => l.Contains("Reconnect")); }, 8));
+            Assert.True(DriverFixture.WaitUntil(() => { try { return Operator(42022, "events") != null; } catch (WebException) { return false; } }));
+            Thread.Sleep(500);
+
+            var fire = "conn#" + Guid.NewGuid();
+            facade.SendAlarm(fire, FireType, "src", DateTime.Now, Props("access_door", "D1"));
+            Operator(42022, "ack?id=" + Uri.EscapeDataString(fire));
+            Assert.Equal(fire, Assert.Single(_received).GeneratorDeviceId);
         }
 
         [Fact]

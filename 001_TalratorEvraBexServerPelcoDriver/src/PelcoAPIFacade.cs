@@ -46,9 +46,9 @@ namespace Talrator.EvraBex.Server.PelcoDriver
         /// </summary>
         public void KeepAlive()
         {
-            try
+            while (StayConnected)
             {
-                while (StayConnected)
+                try
                 {
                     Thread.Sleep(5000);
 
@@ -65,15 +65,22 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                         }
                     }
                 }
-            }
-            catch
-            {
-                // On any exception the loop reconnects and then re-enters itself, unless Dispose
-                // has cleared StayConnected (its Abort lands here too).
-                if (StayConnected)
+                catch
                 {
-                    Reconnect();
-                    KeepAlive();
+                    // On any exception the loop reconnects and goes on, unless Dispose has cleared
+                    // StayConnected (its Abort lands here too). A reconnect that throws again is
+                    // retried on the next pass.
+                    if (StayConnected)
+                    {
+                        try
+                        {
+                            Reconnect();
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError("PelcoAPIFacade.KeepAlive: {0}", ex.Message);
+                        }
+                    }
                 }
             }
         }
@@ -82,11 +89,14 @@ namespace Talrator.EvraBex.Server.PelcoDriver
         {
             _logger.LogDiagnostic("PelcoAPIFacade.Reconnect -> Restarting Connection.");
 
-            // Clearing the connection first forces InitConnection to build a new one, instead of
-            // returning NotConnected.
+            // Disposing and clearing the connection first forces InitConnection to build a new
+            // one, instead of returning NotConnected.
+            if (connection != null) connection.Dispose();
             connection = null;
 
             InitConnection(_server, _port, _user, _pass, _useSSL, _licenseKey);
+            // The new connection gets the event subscriptions of the old one.
+            if (ConnectedOK) InitEventListening();
         }
 
         string _server;
@@ -132,6 +142,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                     else
                     {
                         _logger.LogDiagnostic("PelcoAPIFacade.InitConnection -> Failed to login.");
+                        ConnectedOK = false;
                         connection.Dispose();
                         connection = null;
                         return loginResult;
@@ -140,6 +151,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                 else
                 {
                     _logger.LogDiagnostic("PelcoAPIFacade.InitConnection -> Failed to setup log path.");
+                    ConnectedOK = false;
                     connection.Dispose();
                     connection = null;
                     return setLogResult;
@@ -165,8 +177,9 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                 _logger.LogError("InitEventListening. {0}", ex.ToString());
             }
 
-            // The connection is set up: from here the keep-alive loop watches it.
-            KeepAliveThread.Start();
+            // The connection is set up: from here the keep-alive loop watches it. After a
+            // reconnect the loop is already running.
+            if (!KeepAliveThread.IsAlive) KeepAliveThread.Start();
 
         }
 

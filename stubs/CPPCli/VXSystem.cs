@@ -1,6 +1,7 @@
 // Stand-in for the VideoXpert .NET SDK (namespace CPPCli): the connection to a VideoXpert core.
-// Devices, situations and injected events are kept in memory for the life of the VXSystem; data
-// sources come from VxDataSources.xml beside the program. After Login an operator console serves
+// Devices, situations and injected events are kept in memory by the core at the VXSystem's address
+// (server and port), so a new login to it finds what an earlier one left; data sources come from
+// VxDataSources.xml beside the program. After Login an operator console serves
 // plain HTTP on http://<server>:<port>/ :
 //   GET /events            one line per injected event: generator id, situation type, time, ack state,
 //                          then its properties as key=value, all tab-separated
@@ -22,21 +23,40 @@ namespace CPPCli
         public delegate void EventDelegate(Event vxEvent);
         public event EventDelegate SystemEvent;
 
+        /// <summary>What the core at one address keeps for every connection to it.</summary>
+        class Core
+        {
+            public readonly List<Device> Devices = new List<Device>();
+            public readonly List<Situation> Situations = new List<Situation>();
+            public readonly List<Event> Events = new List<Event>();
+            public int NextDeviceId = 1;
+        }
+        static readonly Dictionary<string, Core> Cores = new Dictionary<string, Core>();
+
         readonly string _server;
         readonly int _port;
-        readonly object _lock = new object();
-        readonly List<Device> _devices = new List<Device>();
-        readonly List<Situation> _situations = new List<Situation>();
-        readonly List<Event> _events = new List<Event>();
+        readonly Core _core;
+        readonly object _lock;
+        readonly List<Device> _devices;
+        readonly List<Situation> _situations;
+        readonly List<Event> _events;
         readonly HashSet<string> _subscribedTypes = new HashSet<string>();
         HttpListener _console;
         bool _loggedIn;
-        int _nextDeviceId = 1;
 
         public VXSystem(string server, int port, bool useSSL, string licenseKey)
         {
             _server = server;
             _port = port;
+            lock (Cores)
+            {
+                if (!Cores.TryGetValue(server + ":" + port, out _core))
+                    Cores[server + ":" + port] = _core = new Core();
+            }
+            _lock = _core;
+            _devices = _core.Devices;
+            _situations = _core.Situations;
+            _events = _core.Events;
         }
 
         public Results.Value Login(string user, string pass)
@@ -129,7 +149,7 @@ namespace CPPCli
             lock (_lock)
                 _devices.Add(new Device
                 {
-                    Id = "device-" + _nextDeviceId++,
+                    Id = "device-" + _core.NextDeviceId++,
                     Name = device.Name,
                     Vendor = device.Vendor,
                     Model = device.Model,
