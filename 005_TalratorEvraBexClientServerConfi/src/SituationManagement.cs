@@ -226,7 +226,7 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 if (dataGridViewMain.CurrentCell.ColumnIndex == 0)
                 {
                     Situations currentSituation = ((Situations)this.dataGridViewMain.CurrentRow.Tag);
-                    // A cleared cell holds null, which is kept as an empty name.
+                    // A cell left empty may hold null, which is kept as an empty name.
                     currentSituation.Name = Convert.ToString(dataGridViewMain.CurrentCell.Value);
                     dataGridViewMain.CurrentRow.Tag = currentSituation;
                     // The lookup uses ID alone. A duplicate ID would update only the first match.
