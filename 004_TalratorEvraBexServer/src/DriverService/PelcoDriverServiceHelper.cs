@@ -792,8 +792,6 @@ namespace Talrator.EvraBex.Server.DriverService
                         // known.
                         if (Alarm.terminalGuid != Guid.Empty)
                         {
-                            // The situation is a copy here when the terminal is linked (above).
-                            if (link != null) Situation.SystemSituationOverride = link.EventType;
                             // access_point_* is added only when an override exists, because
                             // SendAlarm falls back to the default situation name without
                             // access_point_id.
