@@ -42,7 +42,7 @@ namespace Talrator.EvraBex.Tests
                 p.StandardInput.WriteLine();
                 Assert.True(p.WaitForExit(30000), "still running after Enter:\n" + text());
                 p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
+                Assert.True(p.ExitCode == 0, "exit code " + p.ExitCode + ":\n" + text());
                 foreach (string line in new[] { "Stop JCI P2000 Panel Manager", "Stop VideoXpert Manager", "Stop ACS IPC Server" })
                 {
                     Assert.Contains(line, text());

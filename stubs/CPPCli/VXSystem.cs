@@ -42,6 +42,7 @@ namespace CPPCli
         readonly List<Event> _events;
         readonly HashSet<string> _subscribedTypes = new HashSet<string>();
         HttpListener _console;
+        Thread _consoleThread;
         bool _loggedIn;
 
         public VXSystem(string server, int port, bool useSSL, string licenseKey)
@@ -75,7 +76,8 @@ namespace CPPCli
                     _console = null;
                     return Results.Value.Failure;
                 }
-                new Thread(ServeConsole) { IsBackground = true }.Start(_console);
+                _consoleThread = new Thread(ServeConsole) { IsBackground = true };
+                _consoleThread.Start(_console);
             }
             _loggedIn = true;
             return Results.Value.Success;
@@ -90,7 +92,11 @@ namespace CPPCli
         {
             _loggedIn = false;
             if (_console != null)
+            {
+                // The console thread ends before the runtime can shut down around it
                 _console.Close();
+                _consoleThread.Join();
+            }
             _console = null;
         }
 

@@ -18,13 +18,15 @@ namespace Pelco.AccessControlIPC
     {
         private readonly IACSServer _server;
         private readonly HttpListener _listener = new HttpListener();
+        private readonly Thread _thread;
 
         public AccessControlIPCServer(IACSServer server, string ip, int port, bool useSSL)
         {
             _server = server;
             _listener.Prefixes.Add(string.Format("http://{0}:{1}/", ip, port));
             _listener.Start();
-            new Thread(Listen) { IsBackground = true }.Start();
+            _thread = new Thread(Listen) { IsBackground = true };
+            _thread.Start();
         }
 
         private void Listen()
@@ -36,7 +38,7 @@ namespace Pelco.AccessControlIPC
                     HttpListenerContext context = _listener.GetContext();
                     ThreadPool.QueueUserWorkItem(_ => Serve(context));
                 }
-                catch (Exception) { }
+                catch (Exception) { return; }       // closed by Dispose
             }
         }
 
@@ -85,6 +87,8 @@ namespace Pelco.AccessControlIPC
         public void Dispose()
         {
             _listener.Close();
+            // The listener thread ends before the runtime can shut down around it
+            _thread.Join();
         }
     }
 }
