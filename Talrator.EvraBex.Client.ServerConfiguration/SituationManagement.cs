@@ -160,11 +160,11 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 {
                     Situations currentMainSituation = ((Situations)dataGridViewMain.CurrentRow.Tag);
                     Situations currentSituation = ((Situations)dataGridViewSub.CurrentRow.Tag);
-                    string newSize = dataGridViewSub.CurrentCell.Value.ToString();
+                    string newEventType = dataGridViewSub.CurrentCell.Value.ToString();
                     // Picking the base EventType means "no override": it is set to null and the
                     // cell turns white. Any other choice is stored as the override and greyed,
                     // matching PopulateSituations.
-                    if (newSize == currentSituation.EventType)
+                    if (newEventType == currentSituation.EventType)
                     {
                         currentSituation.SystemSituationOverride = null;
                         situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Where(y => y.ID == currentSituation.ID).First().SystemSituationOverride = null;
@@ -173,8 +173,8 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                     }
                     // The stored override is the combo text exactly as chosen, so it must match a
                     // system type to show as an override on the next repopulate.
-                    currentSituation.SystemSituationOverride = newSize;
-                    situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Where(y => y.ID == currentSituation.ID).First().SystemSituationOverride = newSize;
+                    currentSituation.SystemSituationOverride = newEventType;
+                    situations.Where(x => x.ID == currentMainSituation.ID).First().SubSituations.Where(y => y.ID == currentSituation.ID).First().SystemSituationOverride = newEventType;
                     dataGridViewSub.CurrentCell.Style.BackColor = Color.LightGray;
                 }
                 else if (dataGridViewSub.CurrentCell.ColumnIndex == 3)
@@ -235,10 +235,10 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                 else if (dataGridViewMain.CurrentCell.ColumnIndex == 2)
                 {
                     Situations currentSituation = ((Situations)dataGridViewMain.CurrentRow.Tag);
-                    string newSize = dataGridViewMain.CurrentCell.Value.ToString();
+                    string newEventType = dataGridViewMain.CurrentCell.Value.ToString();
                     // This mirrors the sub grid rule at the same column: equal to the base type
                     // clears the override, anything else sets it.
-                    if (newSize == currentSituation.EventType)
+                    if (newEventType == currentSituation.EventType)
                     {
                         currentSituation.SystemSituationOverride = null;
                         situations.Where(x => x.ID == currentSituation.ID).First().SystemSituationOverride = null;
@@ -246,8 +246,8 @@ namespace Talrator.EvraBex.Client.ServerConfiguration
                         return;
                     }
                     dataGridViewMain.CurrentCell.Style.BackColor = Color.LightGray;
-                    currentSituation.SystemSituationOverride = newSize;
-                    situations.Where(x => x.ID == currentSituation.ID).First().SystemSituationOverride = newSize;
+                    currentSituation.SystemSituationOverride = newEventType;
+                    situations.Where(x => x.ID == currentSituation.ID).First().SystemSituationOverride = newEventType;
                 }
                 else if (dataGridViewMain.CurrentCell.ColumnIndex == 3)
                 {
