@@ -333,8 +333,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
 
             // Alarms are matched by GeneratorDeviceId in the form
             // "{connectionString}#{AlarmGuid}". Returns null when nothing matches.
-            var result = events.Where(x => x.GeneratorDeviceId == string.Format("{0}#{1}", connectionString, AlarmGuid)).FirstOrDefault();
-            return result;
+            return events.Where(x => x.GeneratorDeviceId == string.Format("{0}#{1}", connectionString, AlarmGuid)).FirstOrDefault();
         }
 
         public CPPCli.Event GetAlarmSecure(string connectionString, string SituationType, System.DateTime alarmDateTime, System.Guid AlarmGuid)
@@ -350,8 +349,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
 
             // Same search as GetAlarm, but the secure form inserts "S_" before the GUID:
             // "{connectionString}#S_{AlarmGuid}".
-            var result = events.Where(x => x.GeneratorDeviceId == string.Format("{0}#S_{1}", connectionString, AlarmGuid)).FirstOrDefault();
-            return result;
+            return events.Where(x => x.GeneratorDeviceId == string.Format("{0}#S_{1}", connectionString, AlarmGuid)).FirstOrDefault();
         }
 
 
