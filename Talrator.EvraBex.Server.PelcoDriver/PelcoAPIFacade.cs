@@ -319,14 +319,13 @@ namespace Talrator.EvraBex.Server.PelcoDriver
 
         public CPPCli.Event GetAlarm(string connectionString, string SituationType, System.DateTime alarmDateTime, System.Guid AlarmGuid)
         {
-            System.DateTime startDT = alarmDateTime;
             // The search window is the alarm time plus or minus 5 minutes. For example, 10:00
             // searches 09:55 to 10:05. Offset 0 and count int.MaxValue fetch every match, which is
             // then filtered in memory.
             var events = connection.SearchEvents(
                 SituationType,
-                startDT.AddMinutes(-5),
-                startDT.AddMinutes(5),
+                alarmDateTime.AddMinutes(-5),
+                alarmDateTime.AddMinutes(5),
                 0,
                 int.MaxValue
             );
@@ -338,11 +337,10 @@ namespace Talrator.EvraBex.Server.PelcoDriver
 
         public CPPCli.Event GetAlarmSecure(string connectionString, string SituationType, System.DateTime alarmDateTime, System.Guid AlarmGuid)
         {
-            System.DateTime startDT = alarmDateTime;
             var events = connection.SearchEvents(
                 SituationType,
-                startDT.AddMinutes(-5),
-                startDT.AddMinutes(5),
+                alarmDateTime.AddMinutes(-5),
+                alarmDateTime.AddMinutes(5),
                 0,
                 int.MaxValue
             );
