@@ -361,9 +361,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
         public ACSSystem GetSystem()
         {
             //Create new ACSSystem object
-            ACSSystem acssys = new ACSSystem() { Manufacturer = "JCIP2000", ProductName = "P2000", Description = "JCI P2000 Card Key system.", Status = ACSSystemStatus.Normal, SupportsSetStatus = false };
-
-            return acssys;
+            return new ACSSystem() { Manufacturer = "JCIP2000", ProductName = "P2000", Description = "JCI P2000 Card Key system.", Status = ACSSystemStatus.Normal, SupportsSetStatus = false };
         }
 
         /// <summary>
