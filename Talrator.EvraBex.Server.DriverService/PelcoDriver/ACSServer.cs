@@ -538,7 +538,7 @@ namespace Talrator.EvraBex.Server.PelcoDriver
                             // re-encoded as JPEG.
                             if (img.Width > 320 || img.Height > 240)
                             {
-                                float aspectRatio = (float)img.Width / (float)img.Height;
+                                float aspectRatio = (float)img.Width / img.Height;
                                 float x = 320f;
                                 float y = 240f;
 
