@@ -807,30 +807,30 @@ namespace Talrator.EvraBex.Server.DriverService
                             // for null and once to use the list.
                             if (_settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString()) != null)
                             {
-                                var lithiumCameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
+                                var cameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
 
                                 // The first camera gets unsuffixed keys, and later ones get "_i".
                                 // Example: three cameras give data_source_id, data_source_id_1 and
                                 // data_source_id_2.
-                                for (int i = 0; i < lithiumCameraList.Count; i++)
+                                for (int i = 0; i < cameraList.Count; i++)
                                 {
 
                                     if (i == 0)
                                     {
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id", lithiumCameraList[i].CameraId));
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name", lithiumCameraList[i].CameraName));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id", cameraList[i].CameraId));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name", cameraList[i].CameraName));
                                     }
                                     else
                                     {
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), lithiumCameraList[i].CameraId));
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), lithiumCameraList[i].CameraName));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), cameraList[i].CameraId));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), cameraList[i].CameraName));
                                     }
 
                                     // Only cameras with a preset name are moved to a preset after
                                     // the alarm is sent.
-                                    if (!string.IsNullOrEmpty(lithiumCameraList[i].PresetName))
+                                    if (!string.IsNullOrEmpty(cameraList[i].PresetName))
                                     {
-                                        CamerasToPreset.Add(lithiumCameraList[i]);
+                                        CamerasToPreset.Add(cameraList[i]);
                                     }
                                 }
                             }
@@ -1702,25 +1702,25 @@ namespace Talrator.EvraBex.Server.DriverService
                         }
                         if (_settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString()) != null)
                         {
-                            var lithiumCameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
+                            var cameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
 
-                            for (int i = 0; i < lithiumCameraList.Count; i++)
+                            for (int i = 0; i < cameraList.Count; i++)
                             {
 
                                 if (i == 0)
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", cameraList[i].CameraName));
                                 }
                                 else
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), cameraList[i].CameraName));
                                 }
 
-                                if (!string.IsNullOrEmpty(lithiumCameraList[i].PresetName))
+                                if (!string.IsNullOrEmpty(cameraList[i].PresetName))
                                 {
-                                    CamerasToPreset.Add(lithiumCameraList[i]);
+                                    CamerasToPreset.Add(cameraList[i]);
                                 }
                             }
                         }
@@ -1758,25 +1758,25 @@ namespace Talrator.EvraBex.Server.DriverService
                         propertyList.Add(new KeyValuePair<String, String>("Terminal", Alarm.terminalName));
                         if (_settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString()) != null)
                         {
-                            var lithiumCameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
+                            var cameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
 
-                            for (int i = 0; i < lithiumCameraList.Count; i++)
+                            for (int i = 0; i < cameraList.Count; i++)
                             {
 
                                 if (i == 0)
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", cameraList[i].CameraName));
                                 }
                                 else
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), cameraList[i].CameraName));
                                 }
 
-                                if (!string.IsNullOrEmpty(lithiumCameraList[i].PresetName))
+                                if (!string.IsNullOrEmpty(cameraList[i].PresetName))
                                 {
-                                    CamerasToPreset.Add(lithiumCameraList[i]);
+                                    CamerasToPreset.Add(cameraList[i]);
                                 }
                             }
                         }
@@ -1827,25 +1827,25 @@ namespace Talrator.EvraBex.Server.DriverService
                         propertyList.Add(new KeyValuePair<String, String>("Terminal", Alarm.terminalName));
                         if (_settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString()) != null)
                         {
-                            var lithiumCameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
+                            var cameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
 
-                            for (int i = 0; i < lithiumCameraList.Count; i++)
+                            for (int i = 0; i < cameraList.Count; i++)
                             {
 
                                 if (i == 0)
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id", cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name", cameraList[i].CameraName));
                                 }
                                 else
                                 {
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), lithiumCameraList[i].CameraId));
-                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), lithiumCameraList[i].CameraName));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), cameraList[i].CameraId));
+                                    propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), cameraList[i].CameraName));
                                 }
 
-                                if (!string.IsNullOrEmpty(lithiumCameraList[i].PresetName))
+                                if (!string.IsNullOrEmpty(cameraList[i].PresetName))
                                 {
-                                    CamerasToPreset.Add(lithiumCameraList[i]);
+                                    CamerasToPreset.Add(cameraList[i]);
                                 }
                             }
                         }
@@ -1892,25 +1892,25 @@ namespace Talrator.EvraBex.Server.DriverService
                             propertyList.Add(new KeyValuePair<String, String>("Terminal", Alarm.terminalName));
                             if (_settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString()) != null)
                             {
-                                var lithiumCameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
+                                var cameraList = _settings.GetCameraList(e.EventSourceName, Alarm.terminalGuid.ToString());
 
-                                for (int i = 0; i < lithiumCameraList.Count; i++)
+                                for (int i = 0; i < cameraList.Count; i++)
                                 {
 
                                     if (i == 0)
                                     {
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id", lithiumCameraList[i].CameraId));
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name", lithiumCameraList[i].CameraName));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id", cameraList[i].CameraId));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name", cameraList[i].CameraName));
                                     }
                                     else
                                     {
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), lithiumCameraList[i].CameraId));
-                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), lithiumCameraList[i].CameraName));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_id_" + i.ToString(), cameraList[i].CameraId));
+                                        propertyList.Add(new KeyValuePair<String, String>("data_source_name_" + i.ToString(), cameraList[i].CameraName));
                                     }
 
-                                    if (!string.IsNullOrEmpty(lithiumCameraList[i].PresetName))
+                                    if (!string.IsNullOrEmpty(cameraList[i].PresetName))
                                     {
-                                        CamerasToPreset.Add(lithiumCameraList[i]);
+                                        CamerasToPreset.Add(cameraList[i]);
                                     }
                                 }
                             }
