@@ -1982,8 +1982,7 @@ namespace Talrator.EvraBex.Server.DriverService
                     // fallback can return disabled entries.
                     if (eventSituation.isEnabled)
                     {                   
-                        var result = _PelcoSystem.SendAlarm(GeneratorDeviceID, SystemSituationName, SourceDeviceID, timestampLocal, propertyList);
-                        return result;
+                        return _PelcoSystem.SendAlarm(GeneratorDeviceID, SystemSituationName, SourceDeviceID, timestampLocal, propertyList);
                     }
                     else
                     {
