@@ -259,7 +259,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
             }
             public static string AlarmCreate(string Username, string Password, Guid AlarmType, Guid PartitionGuid, SendCommand Callback)
             {
-                object[] Params = { Username, Password, AlarmType, (Guid)PartitionGuid, 0, "Test", "Description", "", 10, "", "", 1, 0, 0 };
+                object[] Params = { Username, Password, AlarmType, PartitionGuid, 0, "Test", "Description", "", 10, "", "", 1, 0, 0 };
                 string Command = GenerateCommandObjects("AlarmCreate", Params);
                 string ResponseText = Callback(Command);
                 return ReadStringResponse(ResponseText);
