@@ -1989,7 +1989,6 @@ namespace Talrator.EvraBex.Server.SDKDriver
                         foreach (XmlNode prop in error[0].SelectNodes("member"))
                         {
                             XmlNode name = prop.SelectSingleNode("name");
-                            XmlNode value = prop.SelectSingleNode("value/i4");
                             XmlNode stringvalue = prop.SelectSingleNode("value");
                             if (name != null && stringvalue != null)
                             {
