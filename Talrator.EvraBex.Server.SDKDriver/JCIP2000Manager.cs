@@ -97,9 +97,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
         {
             // Single throws when no connection has this key. Callers must pass a connection string
             // exactly as getConnectionString returned it.
-            var test = Connections.Single(x => x.Key == (panelId));
-            APIFacade facade = test.Value;
-            return facade;
+            return Connections.Single(x => x.Key == (panelId)).Value;
         }
 
         public void Dispose()
