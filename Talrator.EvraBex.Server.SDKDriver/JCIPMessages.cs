@@ -330,7 +330,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
 
         public override string ToString()
         {
-            string output = "BaseMessage:\n" +
+            return "BaseMessage:\n" +
                             string.Format("  baseVersion: {0}\n", this.baseVersion) +
                             string.Format("  type: {0}\n", this.type.ToString()) +
                             string.Format("  subtype: {0}\n", this.subType.ToString()) +
@@ -338,7 +338,6 @@ namespace Talrator.EvraBex.Server.SDKDriver
                             string.Format("  partitionName: {0}\n", this.partitionName) +
                             string.Format("  itemName: {0}\n", this.itemName) +
                             string.Format("  timeStampUTC: {0}\n", this.timeStampUTC.ToString("s"));
-            return output;
         }
     }
 
@@ -822,12 +821,11 @@ namespace Talrator.EvraBex.Server.SDKDriver
         public override string ToString()
         {
             // Process base message
-            string output = base.ToString() +
+            return base.ToString() +
                             "AVBehaviorAlarm:\n" +
                             string.Format("  AVBehaviorAlarmVersion: {0}\n", this.AVBehaviorAlarmVersion) +
                             string.Format("  AVChannelID: {0}\n", this.AVChannelID) +
                             string.Format("  AVSiteID: {0}\n", this.AVSiteID);
-            return output;
         }
     }
 }
