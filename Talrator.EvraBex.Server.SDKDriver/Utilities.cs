@@ -79,7 +79,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                             if (currentEvent.SubSituations.FirstOrDefault(x => x.ID == (int)historyType) == null)
                             {
                                 String name2 = historyType.ToString().Replace("_", " ");
-                                currentEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, 5, false, false));
+                                currentEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, (int)ServerSettings.AlarmSeverities.Info, false, false));
                             }
                         }
                     }
@@ -124,7 +124,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                     int id = newID++;
                     // Defaults are created with a value of 1 and the first flag false. The secure
                     // variant below differs only in setting that flag to true.
-                    ServerSettings.Situations addedEvent = new ServerSettings.Situations(id, alarmType, "JCI-P2000 External Device", alarmType, 1, false, true);
+                    ServerSettings.Situations addedEvent = new ServerSettings.Situations(id, alarmType, "JCI-P2000 External Device", alarmType, (int)ServerSettings.AlarmSeverities.Critical, false, true);
 
                     if (addedEvent.Name == ALARM_TYPE_REALTIMEDATA ||
                         addedEvent.Name == ALARM_TYPE_BADGEDATA ||
@@ -141,7 +141,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                             if (addedEvent.SubSituations.FirstOrDefault(x => x.ID == (int)historyType) == null)
                             {
                                 String name2 = historyType.ToString().Replace("_", " ");
-                                addedEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, 5, false, false));
+                                addedEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, (int)ServerSettings.AlarmSeverities.Info, false, false));
                             }
                         }
                     }
@@ -158,7 +158,7 @@ namespace Talrator.EvraBex.Server.SDKDriver
                 if (alarmType.EndsWith(ALARM_TYPE_ALARM) && !currentEventTypes.Contains(adminAlarmType))
                 {
                     int id = newID++;
-                    ServerSettings.Situations addedAdminEvent = new ServerSettings.Situations(id, adminAlarmType, "JCI-P2000 External Device", adminAlarmType, 1, true, true);
+                    ServerSettings.Situations addedAdminEvent = new ServerSettings.Situations(id, adminAlarmType, "JCI-P2000 External Device", adminAlarmType, (int)ServerSettings.AlarmSeverities.Critical, true, true);
                     result.Add(addedAdminEvent);
                 }
             }
