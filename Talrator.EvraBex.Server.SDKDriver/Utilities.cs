@@ -78,8 +78,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
                             // newID, so they are unique only within one parent.
                             if (currentEvent.SubSituations.FirstOrDefault(x => x.ID == (int)historyType) == null)
                             {
-                                String name2 = historyType.ToString().Replace("_", " ");
-                                currentEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, (int)ServerSettings.AlarmSeverities.Info, false, false));
+                                String historyTypeName = historyType.ToString().Replace("_", " ");
+                                currentEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, historyTypeName, "JCI-P2000 External Device", historyTypeName, (int)ServerSettings.AlarmSeverities.Info, false, false));
                             }
                         }
                     }
@@ -140,8 +140,8 @@ namespace Talrator.EvraBex.Server.SDKDriver
                         {
                             if (addedEvent.SubSituations.FirstOrDefault(x => x.ID == (int)historyType) == null)
                             {
-                                String name2 = historyType.ToString().Replace("_", " ");
-                                addedEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, name2, "JCI-P2000 External Device", name2, (int)ServerSettings.AlarmSeverities.Info, false, false));
+                                String historyTypeName = historyType.ToString().Replace("_", " ");
+                                addedEvent.SubSituations.Add(new ServerSettings.Situations((int)historyType, historyTypeName, "JCI-P2000 External Device", historyTypeName, (int)ServerSettings.AlarmSeverities.Info, false, false));
                             }
                         }
                     }
