@@ -186,11 +186,10 @@ namespace Talrator.EvraBex.Server.SDKDriver
             if (bytes != null)
             {
                 outputString += "\n[";
-                int count = length;
-                for (int q = 0; q < count; q++)
+                for (int q = 0; q < length; q++)
                 {
                     outputString += bytes[q].ToString("x");
-                    if (q < count - 1)
+                    if (q < length - 1)
                     {
                         outputString += ":";
                     }
