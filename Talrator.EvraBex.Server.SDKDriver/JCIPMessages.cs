@@ -331,13 +331,13 @@ namespace Talrator.EvraBex.Server.SDKDriver
         public override string ToString()
         {
             return "BaseMessage:\n" +
-                            string.Format("  baseVersion: {0}\n", this.baseVersion) +
-                            string.Format("  type: {0}\n", this.type.ToString()) +
-                            string.Format("  subtype: {0}\n", this.subType.ToString()) +
-                            string.Format("  siteName: {0}\n", this.siteName) +
-                            string.Format("  partitionName: {0}\n", this.partitionName) +
-                            string.Format("  itemName: {0}\n", this.itemName) +
-                            string.Format("  timeStampUTC: {0}\n", this.timeStampUTC.ToString("s"));
+                   string.Format("  baseVersion: {0}\n", this.baseVersion) +
+                   string.Format("  type: {0}\n", this.type.ToString()) +
+                   string.Format("  subtype: {0}\n", this.subType.ToString()) +
+                   string.Format("  siteName: {0}\n", this.siteName) +
+                   string.Format("  partitionName: {0}\n", this.partitionName) +
+                   string.Format("  itemName: {0}\n", this.itemName) +
+                   string.Format("  timeStampUTC: {0}\n", this.timeStampUTC.ToString("s"));
         }
     }
 
@@ -822,10 +822,10 @@ namespace Talrator.EvraBex.Server.SDKDriver
         {
             // Process base message
             return base.ToString() +
-                            "AVBehaviorAlarm:\n" +
-                            string.Format("  AVBehaviorAlarmVersion: {0}\n", this.AVBehaviorAlarmVersion) +
-                            string.Format("  AVChannelID: {0}\n", this.AVChannelID) +
-                            string.Format("  AVSiteID: {0}\n", this.AVSiteID);
+                   "AVBehaviorAlarm:\n" +
+                   string.Format("  AVBehaviorAlarmVersion: {0}\n", this.AVBehaviorAlarmVersion) +
+                   string.Format("  AVChannelID: {0}\n", this.AVChannelID) +
+                   string.Format("  AVSiteID: {0}\n", this.AVSiteID);
         }
     }
 }
